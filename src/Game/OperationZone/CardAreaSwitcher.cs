@@ -1,0 +1,23 @@
+using UnityEngine;
+using UI = UiMeta.UI;
+using THBattle.Core;
+using THBattle.Scene.Game.Card;
+using Cfg = UiMeta.Cfg;
+using THBattle.Shells;
+
+namespace THBattle.Scene.Game.OperationZone
+{
+    public class CardAreaSwitcher : MonoBehaviour
+    {
+        public GameObject Hand;
+        public GameObject Equips;
+
+        void OnClick()
+        {
+            // Each click flips both objects, so if they start in opposite states only one is ever
+            // visible.
+            Hand.SetActive(!Hand.activeSelf);
+            Equips.SetActive(!Equips.activeSelf);
+        }
+    }
+}
