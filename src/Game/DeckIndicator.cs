@@ -1,5 +1,5 @@
 using System.Globalization;
-using Accio;
+using static Accio;
 using THBattle.Core;
 using UnityEngine;
 

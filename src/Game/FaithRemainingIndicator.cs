@@ -1,4 +1,4 @@
-using Accio;
+using static Accio;
 using THBattle.Core;
 using UnityEngine;
 

@@ -7,7 +7,7 @@ using THBattle.Scene.Common;
 using THBattle.Scene.Game.Card;
 using THBattle.Scene.Game.Effects;
 using UnityEngine;
-using Accio;
+using static Accio;
 using Python.Runtime;
 
 namespace THBattle.Scene.Game

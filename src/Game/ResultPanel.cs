@@ -4,7 +4,6 @@ using System.Text;
 using Python.Runtime;
 using THBattle.Core;
 using UnityEngine;
-using Logging = Accio.Logging;
 using Utils = THBattle.Core.Utils;
 
 namespace THBattle.Scene.Game

@@ -3,11 +3,10 @@ using System.Collections;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Accio;
+using static Accio;
 using Python.Runtime;
 using THBattle.Core;
 using UnityEngine;
-using Logging = Accio.Logging;
 
 namespace THBattle.Scene.Landing
 {

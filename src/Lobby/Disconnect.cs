@@ -1,4 +1,4 @@
-using Accio;
+using static Accio;
 using UnityEngine;
 
 namespace THBattle.Scene.Lobby

@@ -3,7 +3,6 @@ using System.Linq;
 using Python.Runtime;
 using THBattle.Core;
 using UnityEngine;
-using Logging = Accio.Logging;
 using Utils = THBattle.Core.Utils;
 
 namespace THBattle.Scene.Lobby

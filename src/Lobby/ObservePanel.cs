@@ -1,7 +1,6 @@
 using System.Linq;
 using THBattle.Core;
 using UnityEngine;
-using Logging = Accio.Logging;
 
 namespace THBattle.Scene.Lobby
 {

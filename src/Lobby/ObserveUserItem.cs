@@ -1,4 +1,4 @@
-using Accio;
+using static Accio;
 using System;
 using THBattle.Core;
 using THBattle.Scene.Common;

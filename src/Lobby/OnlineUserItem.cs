@@ -1,5 +1,4 @@
 using UnityEngine;
-using Logging = Accio.Logging;
 
 namespace THBattle.Scene.Lobby
 {

@@ -148,7 +148,7 @@ namespace THBattle.Scene.Game.Character
         /// Shows the progress bar, hides it when time runs out and then calls notify if given; does
         /// nothing without a bar.
         /// </summary>
-        public void StartCountDown(int seconds, Action notify)
+        public void StartCountDown(int seconds, Action notify = null)
         {
             if (ProgressBar == null)
                 return;

@@ -1,4 +1,4 @@
-using Accio;
+using static Accio;
 using System;
 using System.Linq;
 using THBattle.Core;

@@ -1,5 +1,5 @@
 using System.Linq;
-using Accio;
+using static Accio;
 using Python.Runtime;
 using THBattle.Core;
 using UnityEngine;

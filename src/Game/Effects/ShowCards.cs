@@ -1,4 +1,4 @@
-using Accio;
+using static Accio;
 using THBattle.Core;
 using THBattle.Scene.Game.Card;
 using UnityEngine;

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using Python.Runtime;
 using UnityEngine;
-using UI = UiMeta.UI;
 using THBattle.Core;
 using THBattle.Scene.Game.Card;
-using Cfg = UiMeta.Cfg;
-using THBattle.Shells;
 
 namespace THBattle.Scene.Game.InputHandler
 {

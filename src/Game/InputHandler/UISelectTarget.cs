@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Python.Runtime;
 using UnityEngine;
-using UI = UiMeta.UI;
 using THBattle.Core;
 using THBattle.Scene.Game.Card;
-using Cfg = UiMeta.Cfg;
-using THBattle.Shells;
 
 namespace THBattle.Scene.Game.InputHandler
 {

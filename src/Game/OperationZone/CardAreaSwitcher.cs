@@ -1,9 +1,6 @@
 using UnityEngine;
-using UI = UiMeta.UI;
 using THBattle.Core;
 using THBattle.Scene.Game.Card;
-using Cfg = UiMeta.Cfg;
-using THBattle.Shells;
 
 namespace THBattle.Scene.Game.OperationZone
 {

@@ -1,11 +1,8 @@
 using System.Linq;
 using Python.Runtime;
 using UnityEngine;
-using UI = UiMeta.UI;
 using THBattle.Core;
 using THBattle.Scene.Game.Card;
-using Cfg = UiMeta.Cfg;
-using THBattle.Shells;
 using THBattle.Scene.Game.InputHandler;
 
 namespace THBattle.Scene.Game.OperationZone

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Accio;
+using static Accio;
 using Python.Runtime;
 using THBattle.Core;
 using THBattle.Scene.Game.InputHandler;

@@ -1,5 +1,5 @@
 namespace THBattle.Core {
-    using Accio;
+    using static Accio;
     using Python.Runtime;
     using UnityEngine;
     using System;

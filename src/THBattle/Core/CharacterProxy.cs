@@ -1,5 +1,5 @@
 namespace THBattle.Core {
-    using Accio;
+    using static Accio;
     using System;
     using System.Runtime.InteropServices;
     using Python.Runtime;
