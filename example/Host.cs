@@ -250,6 +250,9 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
             var input = go.GetComponent<UIInput>();
             if (input != null)
                 sb.Append(" input=").Append(Quote(input.value));
+            foreach (var a in go.GetComponents<AudioSource>())
+                sb.Append(" audio=").Append(a.clip != null ? a.clip.name : "-").Append(a.isPlaying ? "/playing" : "/stopped")
+                    .Append("@").Append(a.volume.ToString("0.##", Inv));
             var s = go.transform.localScale.x;
             if (Math.Abs(s - 1) > 1e-4)
                 sb.Append(" scale=").Append(s.ToString("0.###", Inv));

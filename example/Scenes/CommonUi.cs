@@ -2,6 +2,7 @@
 // (danmaku, chat, invite, observe, server-disconnect logic, bug report, BGM), built in code.
 using System.Collections.Generic;
 using UnityEngine;
+using THBattle;
 using THBattle.Core;
 using THBattle.Scene.Common;
 using THBattle.Scene.Common.Chat;

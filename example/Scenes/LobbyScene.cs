@@ -1,5 +1,6 @@
 // Example host: the Lobby scene (games list, account, create-game dialog, news nag, disconnect) and its prefabs.
 using UnityEngine;
+using THBattle;
 using THBattle.Core;
 using THBattle.Scene.Common;
 using THBattle.Scene.Common.Helpers;

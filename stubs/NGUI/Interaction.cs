@@ -1,7 +1,8 @@
-// Stand-in for NGUI's interaction scripts: UIButton, UIToggle, UIInput, UIGrid, UICamera and
-// UIDragDropItem. There is no input handling: the host sends the events (OnClick, OnDragEnd) as
-// UICamera would.
+// Stand-in for NGUI's interaction scripts: UIButton, UIToggle, UIInput, UIGrid, UICamera,
+// UIDragDropItem and UIDragDropContainer. There is no input handling: the host sends the events
+// (OnClick, OnDragEnd) as UICamera would.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class UIButton : MonoBehaviour
@@ -9,7 +10,7 @@ public class UIButton : MonoBehaviour
     public static UIButton current;
     public List<EventDelegate> onClick = new List<EventDelegate>();
     // Stands in for the collider that NGUI switches off: a disabled button gets no clicks.
-    bool mColliderEnabled = true;
+    [SerializeField] bool mColliderEnabled = true;
 
     public bool isEnabled
     {
@@ -86,7 +87,7 @@ public class UIToggle : MonoBehaviour
 public class UIInput : MonoBehaviour
 {
     public UILabel label;
-    string mValue = "";
+    [SerializeField] string mValue = "";
 
     public string value
     {
@@ -137,18 +138,19 @@ public class UIGrid : MonoBehaviour
         enabled = false;
     }
 
-    // Places the (active) children in sibling or sorted order, cellWidth by cellHeight apart, from the
-    // grid's origin rightwards and downwards, maxPerLine to a line (0: one line); z is kept.
+    // Places the (active) children in sibling or (stably) sorted order, cellWidth by cellHeight apart,
+    // from the grid's origin rightwards and downwards, maxPerLine to a line (0: one line); z is kept.
     public void Reposition()
     {
         mReposition = false;
         var children = new List<Transform>();
         foreach (Transform t in transform)
             if (!hideInactive || t.gameObject.activeSelf) children.Add(t);
-        if (sorting == Sorting.Alphabetic) children.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        else if (sorting == Sorting.Horizontal) children.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
+        IEnumerable<Transform> order = children;
+        if (sorting == Sorting.Alphabetic) order = children.OrderBy(t => t.name, System.StringComparer.Ordinal);
+        else if (sorting == Sorting.Horizontal) order = children.OrderBy(t => t.localPosition.x);
         int x = 0, y = 0;
-        foreach (var t in children)
+        foreach (var t in order.ToList())
         {
             float z = t.localPosition.z;
             t.localPosition = arrangement == Arrangement.Horizontal
@@ -180,16 +182,24 @@ public class UIDragDropItem : MonoBehaviour
         OnDragDropRelease(UICamera.hoveredObject);
     }
 
-    // NGUI moves the item into the UIDragDropContainer under the surface; here the grid under the
-    // surface takes that part. Dropped elsewhere, the item stays where it was. Both grids lay out again.
+    // Dropped on (a child of) a UIDragDropContainer the item moves into it; elsewhere it stays where it
+    // is (NGUI puts it back where the drag started). The grids it left and joined lay out again.
     protected virtual void OnDragDropRelease(GameObject surface)
     {
         var from = transform.parent;
-        var grid = surface != null ? surface.GetComponentInParent<UIGrid>() : null;
-        if (grid != null) transform.parent = grid.transform;
-        NGUITools.MarkParentAsChanged(gameObject);
-        var old = from != null ? from.GetComponent<UIGrid>() : null;
-        if (old != null) old.repositionNow = true;
-        if (grid != null) grid.repositionNow = true;
+        var container = surface != null ? surface.GetComponentInParent<UIDragDropContainer>() : null;
+        if (container != null)
+            transform.parent = container.reparentTarget != null ? container.reparentTarget : container.transform;
+        foreach (var t in new[] { from, transform.parent })
+        {
+            var grid = t != null ? t.GetComponent<UIGrid>() : null;
+            if (grid != null) grid.repositionNow = true;
+        }
     }
+}
+
+// Marks where dragged items may be dropped.
+public class UIDragDropContainer : MonoBehaviour
+{
+    public Transform reparentTarget;
 }

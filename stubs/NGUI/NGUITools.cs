@@ -67,14 +67,16 @@ public static class NGUITools
     }
 }
 
+[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
     public bool oneShot;
-    MonoBehaviour mTarget;
-    string mMethodName;
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
     Callback mCallback;
 
+    EventDelegate() { }
     public EventDelegate(Callback call) { mCallback = call; }
 
     // Calls the target's parameterless method of that name (public or not); skipped once the target is destroyed.

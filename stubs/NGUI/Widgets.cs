@@ -5,6 +5,7 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
+    [System.Serializable]
     public class AnchorPoint
     {
         public Transform target;
@@ -38,7 +39,7 @@ public abstract class UIRect : MonoBehaviour
     public AnchorPoint rightAnchor = new AnchorPoint(1f);
     public AnchorPoint bottomAnchor = new AnchorPoint();
     public AnchorPoint topAnchor = new AnchorPoint(1f);
-    float mAlpha = 1f;
+    [SerializeField] float mAlpha = 1f;
     bool mUpdating;
 
     public virtual float alpha { get { return mAlpha; } set { mAlpha = value; } }
@@ -157,13 +158,13 @@ public class UIWidget : UIRect
 
 public class UILabel : UIWidget
 {
-    string mText = "";
+    [SerializeField] string mText = "";
     public string text { get { return mText; } set { mText = value ?? ""; } }
 }
 
 public class UISprite : UIWidget
 {
-    string mSpriteName = "";
+    [SerializeField] string mSpriteName = "";
     public string spriteName { get { return mSpriteName; } set { mSpriteName = value ?? ""; } }
 
     // There are no atlases, so sprites have no pixel size of their own.
@@ -203,7 +204,7 @@ public class UIRoot : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-    float mValue = 1f;
+    [SerializeField] float mValue = 1f;
     public float value { get { return mValue; } set { mValue = Mathf.Clamp01(value); } }
 }
 
@@ -219,7 +220,7 @@ public class UIScrollView : MonoBehaviour
 public class UISpriteAnimation : MonoBehaviour
 {
     public int framesPerSecond = 30;
-    string mPrefix = "";
+    [SerializeField] string mPrefix = "";
 
     public string namePrefix { get { return mPrefix; } set { mPrefix = value ?? ""; Show(); } }
 

@@ -6,13 +6,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
         static string _dataPath;
         public static bool isEditor { get; set; }
-        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string persistentDataPath
         {
@@ -35,16 +34,13 @@ namespace UnityEngine
     public static class Time
     {
         const double Step = 0.05;
-        internal static double now, real;
-        public static float timeScale = 1;
+        internal static double now;
         public static float time { get { return (float)now; } }
-        public static float deltaTime { get { return (float)Step * timeScale; } }
-        public static float unscaledDeltaTime { get { return (float)Step; } }
-        public static float unscaledTime { get { return (float)real; } }
-        public static float realtimeSinceStartup { get { return (float)real; } }
+        public static float deltaTime { get { return (float)Step; } }
+        public static float realtimeSinceStartup { get { return (float)now; } }
         public static int frameCount { get; private set; }
-        internal static void Advance() { frameCount++; now += Step * timeScale; real += Step; }
-        internal static void Reset() { frameCount = 0; now = real = 0; timeScale = 1; }
+        internal static void Advance() { frameCount++; now += Step; }
+        internal static void Reset() { frameCount = 0; now = 0; }
     }
 
     // One line per message on standard output: "[log] ", "[warn] " or "[error] " and the text.
@@ -61,14 +57,9 @@ namespace UnityEngine
             return e.GetType().FullName + ": " + e.Message + (at == null ? "" : " (" + at.Trim() + ")");
         }
         public static void Log(object message) { Write("[log] ", message); }
-        public static void Log(object message, Object context) { Write("[log] ", message); }
         public static void LogFormat(string format, params object[] args) { Write("[log] ", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warn] ", message); }
-        public static void LogWarning(object message, Object context) { Write("[warn] ", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("[warn] ", string.Format(format, args)); }
         public static void LogError(object message) { Write("[error] ", message); }
-        public static void LogError(object message, Object context) { Write("[error] ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("[error] ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("[error] ", exception); }
         public static void LogException(Exception exception, Object context) { Write("[error] ", exception); }
     }
@@ -110,13 +101,9 @@ namespace UnityEngine
 
         public static void Save() { File.WriteAllLines(Path.Combine(Application.persistentDataPath, "playerprefs.txt"), D.Select(kv => Esc(kv.Key) + "\t" + Esc(kv.Value))); }
         public static bool HasKey(string key) { return D.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (D.Remove(key)) Save(); }
-        public static void DeleteAll() { D.Clear(); Save(); }
-        public static void SetInt(string key, int value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
+        public static void SetInt(string key, int value) { Set(key, value.ToString()); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(Get(key), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { return float.TryParse(Get(key), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : defaultValue; }
+        public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(Get(key), out var v) ? v : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
     }
 }

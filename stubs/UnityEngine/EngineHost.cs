@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: the frame loop, life cycle, messages, cloning and scene loading.
 // Host-side API (not Unity's), class EngineHost:
 //   RegisterScene(name, build)  build() creates the scene's roots; the scene index is the registration order.
-//   Frame() / Frames(n)         one frame: Time += 0.05; WWWs done; Start; Update; coroutines; Invoke; LateUpdate;
-//                               Destroy; WaitForEndOfFrame coroutines; Destroy; a pending LoadLevel.
+//   Frame() / Frames(n)         one frame: Time += 0.05; WWWs done; Start; Update; coroutines; Invoke; Destroy;
+//                               WaitForEndOfFrame coroutines; Destroy; then a LoadLevel asked for during the frame.
 //                               A WWW always completes at the start of the first frame after its creation
 //                               (Frame waits up to 12 s for the transfer), so runs are reproducible.
 //   Roots                       live root objects (scene and DontDestroyOnLoad), prefabs excluded.
@@ -47,7 +47,7 @@ namespace UnityEngine
 
     static class Engine
     {
-        internal class Inv { public MonoBehaviour mb; public string name; public double at; public float rate; }
+        internal class Inv { public MonoBehaviour mb; public string name; public double at; }
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -82,10 +82,9 @@ namespace UnityEngine
                 {
                     if (i.mb._dead) { invokes.Remove(i); continue; }
                     if (Time.now + 1e-6 < i.at) continue;
-                    if (i.rate < 0) invokes.Remove(i); else i.at += Math.Max(i.rate, 1e-3);
+                    invokes.Remove(i);
                     Call(i.mb, i.name, null);
                 }
-                RunUpdates("LateUpdate");
                 RunDestroys();
                 endPhase = true;
                 RunCoroutines();
@@ -336,29 +335,24 @@ namespace UnityEngine
 
         // --- Instantiate: Unity-style serialization copy of a whole hierarchy ---
 
-        internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var src = original as GameObject ?? (original as Component)?.go;
             if (src == null) return original.ShallowCopy();
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var dst = CopyTree(src, null, map);
-            dst.asset = true;
             dst.name = src.name + "(Clone)";
             foreach (var kv in map.ToArray())
                 if (kv.Key is Component sc && !(sc is Transform)) CopyFields(sc, kv.Value, map);
-            foreach (var r in map.Values.OfType<ISerializationCallbackReceiver>()) r.OnAfterDeserialize();
-            dst.asset = false;
-            if (parent != null) { dst.transform._parent = parent; parent.kids.Add(dst.transform); }
-            if (pos.HasValue) dst.transform.position = pos.Value;
-            if (rot.HasValue) dst.transform.rotation = rot.Value;
+            if (pos.HasValue) { dst.transform.localPosition = pos.Value; dst.transform.localRotation = rot.Value; }
             RefreshTree(dst);
             return (Object)map[original];
         }
 
         static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map)
         {
-            var d = new GameObject(src.name) { _active = src._active, layer = src.layer, tag = src.tag };
+            var d = new GameObject(src.name) { _active = src._active };
             var t = d.transform;
             t.localPosition = src.transform.localPosition;
             t.localRotation = src.transform.localRotation;

@@ -19,15 +19,9 @@ namespace UnityEngine
             comps.Add(transform);
             Engine.objects.Add(this);
         }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
 
         public Transform transform { get; }
         public GameObject gameObject { get { return this; } }
-        public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return _active; } }
         public bool activeInHierarchy { get { return _active && (transform._parent == null || transform._parent.go.activeInHierarchy); } }
         internal GameObject Root { get { var t = transform; while (t._parent != null) t = t._parent; return t.go; } }
@@ -46,7 +40,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return comps.FirstOrDefault(c => !c._dead && type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return comps.Where(c => !c._dead && c is T).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return comps.Where(c => !c._dead && type.IsInstanceOfType(c)).ToArray(); }
 
         internal void Collect<T>(Type type, bool inactive, List<T> into, bool first)
         {
@@ -70,38 +63,22 @@ namespace UnityEngine
             Collect(typeof(T), includeInactive, l, false);
             return l.ToArray();
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>();
-            Collect(type, includeInactive, l, false);
-            return l.ToArray();
-        }
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>();
-            Collect(type, includeInactive, l, true);
-            return l.FirstOrDefault();
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var l = new List<T>();
-            for (var t = transform; t != null; t = t._parent)
-                if (includeInactive || t.go.activeInHierarchy) l.AddRange(t.go.GetComponents<T>());
-            return l.ToArray();
+            Collect(typeof(T), includeInactive, l, true);
+            return l.FirstOrDefault();
         }
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
+        // Skips inactive objects unless includeInactive, as Unity does.
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
             for (var t = transform; t != null; t = t._parent)
-            {
-                if (!includeInactive && !t.go.activeInHierarchy) continue;
-                var c = t.go.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
+                if (includeInactive || t.go.activeInHierarchy)
+                {
+                    var c = t.go.GetComponent(typeof(T));
+                    if (c != null) return (T)(object)c;
+                }
+            return default(T);
         }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -111,38 +88,6 @@ namespace UnityEngine
         {
             if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool got = false;
-            foreach (var g in Engine.Tree(this)) got |= Engine.Send(g, methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool got = false;
-            for (var t = transform; t != null; t = t._parent) got |= Engine.Send(t.go, methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-        }
-
-        // Path lookup as Unity does: "a/b/c" matches an active object named c under b under a; "/a/b" starts at a root.
-        public static GameObject Find(string name)
-        {
-            var segs = name.Split('/');
-            bool rooted = segs[0].Length == 0;
-            segs = segs.Where(s => s.Length > 0).ToArray();
-            foreach (var g in Engine.objects.ToArray())
-            {
-                if (!g.Live || !g.activeInHierarchy) continue;
-                var t = g.transform;
-                int i = segs.Length - 1;
-                for (; i >= 0 && t != null && t.go.name == segs[i]; i--) t = t._parent;
-                if (i < 0 && (!rooted || t == null)) return g;
-            }
-            return null;
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] _bytes;
-        public TextAsset() : this(new byte[0]) { }
         public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public byte[] bytes { get { return _bytes; } }
@@ -25,14 +24,14 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] _data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        byte[] _data;
+        public byte[] EncodeToPNG() { return _data; } // the bytes LoadImage got
         // Keeps the bytes; reads the size from a PNG or JPEG header (an unknown format gives Unity's 8x8 "?" and false).
         public bool LoadImage(byte[] data)
         {
-            _data = data ?? new byte[0];
             int w = 0, h = 0;
-            var d = _data;
+            var d = _data = data ?? new byte[0];
             if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G') { w = BE(d, 16, 4); h = BE(d, 20, 4); }
             else if (d.Length > 4 && d[0] == 0xFF && d[1] == 0xD8)
                 for (int i = 2; i + 9 < d.Length && d[i] == 0xFF; i += 2 + BE(d, i + 2, 2))
@@ -42,19 +41,15 @@ namespace UnityEngine
             height = ok ? h : 8;
             return ok;
         }
-        public byte[] EncodeToPNG() { return _data; }
         static int BE(byte[] d, int at, int n) { int v = 0; for (int i = 0; i < n; i++) v = v << 8 | d[at + i]; return v; }
     }
 
     public class AudioClip : Object
     {
         public float length { get; set; } = 1;
-        public int frequency { get; private set; } = 44100;
-        public int channels { get; private set; } = 2;
-        public int samples { get { return (int)(length * frequency); } }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
         // Length from a WAV header; other formats keep the 1 s default.
         internal static AudioClip FromFile(string name, byte[] d)
@@ -100,20 +95,19 @@ namespace UnityEngine
             return null;
         }
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-        public static Object Load(string path, Type systemTypeInstance) { var o = Load(path); return systemTypeInstance.IsInstanceOfType(o) ? o : null; }
     }
 
     public static class AudioSettings
     {
-        public static double dspTime { get { return Time.real; } }
+        public static double dspTime { get { return Time.now; } }
     }
 
     // State only: playing runs on simulated time and ends after clip.length unless loop.
     public class AudioSource : Behaviour
     {
         [SerializeField] AudioClip _clip;
-        public float volume = 1, pitch = 1;
-        public bool loop, mute, playOnAwake;
+        public float volume = 1;
+        public bool loop;
         double _start, _oneShotEnd;
         float _pausedAt;
         bool _playing;
@@ -124,9 +118,9 @@ namespace UnityEngine
         {
             get
             {
-                if (Time.real < _oneShotEnd) return true;
+                if (Time.now < _oneShotEnd) return true;
                 if (!_playing || _clip == null) return false;
-                return loop || Time.real < _start + Length;
+                return loop || Time.now < _start + Length;
             }
         }
         public float time
@@ -134,25 +128,22 @@ namespace UnityEngine
             get
             {
                 if (!_playing) return _pausedAt;
-                var t = (float)Math.Max(0, Time.real - _start);
+                var t = (float)Math.Max(0, Time.now - _start);
                 return loop && Length > 0 ? t % Length : t < Length ? t : 0;
             }
-            set { if (_playing) _start = Time.real - value; else _pausedAt = value; }
+            set { if (_playing) _start = Time.now - value; else _pausedAt = value; }
         }
-        public void Play() { PlayAt(Time.real); }
-        public void PlayDelayed(float delay) { PlayAt(Time.real + delay); }
-        public void PlayScheduled(double time) { PlayAt(Math.Max(time, Time.real)); }
+        public void Play() { PlayAt(Time.now); }
+        public void PlayDelayed(float delay) { PlayAt(Time.now + delay); }
+        public void PlayScheduled(double time) { PlayAt(Math.Max(time, Time.now)); }
         void PlayAt(double start) { _start = start - _pausedAt; _pausedAt = 0; _playing = true; }
         public void Stop() { _playing = false; _pausedAt = 0; _oneShotEnd = 0; }
         public void Pause() { if (!_playing) return; _pausedAt = time; _playing = false; }
-        public void UnPause() { if (_pausedAt > 0) Play(); }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1); }
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip != null) _oneShotEnd = Math.Max(_oneShotEnd, Time.real + clip.length);
-            LastOneShot = clip;
+            if (clip != null) _oneShotEnd = Math.Max(_oneShotEnd, Time.now + clip.length);
         }
-        public AudioClip LastOneShot { get; private set; } // not Unity API: what PlayOneShot got last
     }
 
     // State only: records which animations were asked to play.
@@ -161,10 +152,8 @@ namespace UnityEngine
         readonly List<string> _playing = new List<string>();
         public bool isPlaying { get { return _playing.Count > 0; } }
         public bool IsPlaying(string name) { return _playing.Contains(name); }
-        public bool Play() { return Play("default"); }
         public bool Play(string animation) { _playing.Clear(); _playing.Add(animation); return true; }
         public void Blend(string animation, float targetWeight = 1, float fadeLength = 0.3f) { if (!IsPlaying(animation)) _playing.Add(animation); }
-        public void CrossFade(string animation, float fadeLength = 0.3f) { Play(animation); }
         public void PlayQueued(string animation) { if (!IsPlaying(animation)) _playing.Add(animation); }
         public void Stop() { _playing.Clear(); }
         public void Stop(string name) { _playing.Remove(name); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Transform (hierarchy, local and simple world coordinates).
+// Stand-in for the Unity engine: Transform (hierarchy, local values, simple world position).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -19,11 +19,11 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent || _dead || (p != null && (p._dead || p.IsChildOf(this)))) return;
-            var w = position;
-            var r = rotation;
-            if (_parent != null) _parent.kids.Remove(this);
+            Vector3 w = position;
+            Quaternion r = rotation;
+            _parent?.kids.Remove(this);
             _parent = p;
-            if (p != null) p.kids.Add(this);
+            p?.kids.Add(this);
             if (worldPositionStays) { position = w; rotation = r; }
             Engine.RefreshTree(go);
         }
@@ -40,44 +40,26 @@ namespace UnityEngine
         {
             var t = this;
             foreach (var seg in path.Split('/'))
-            {
-                t = t.kids.Find(k => k.go.name == seg);
-                if (t == null) return null;
-            }
+                if ((t = t.kids.Find(k => k.go.name == seg)) == null) return null;
             return t;
         }
-        public Transform FindChild(string path) { return Find(path); }
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent.kids.IndexOf(this); }
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            _parent.kids.Remove(this);
-            _parent.kids.Insert(Mathf.Clamp(index, 0, _parent.kids.Count), this);
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void DetachChildren() { foreach (var k in kids.ToArray()) k.parent = null; }
 
+        // World values ignore rotation: position = parent position + parent scale * local position.
         public Vector3 lossyScale { get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); } }
+        public Vector3 position
+        {
+            get { return _parent == null ? localPosition : _parent.position + Vector3.Scale(_parent.lossyScale, localPosition); }
+            set
+            {
+                if (_parent == null) { localPosition = value; return; }
+                Vector3 s = _parent.lossyScale, v = value - _parent.position;
+                localPosition = new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
+            }
+        }
         public Quaternion rotation
         {
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
-        public Vector3 position
-        {
-            get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }
-            set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
-        }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
-        public Vector3 InverseTransformPoint(Vector3 p)
-        {
-            var v = Quaternion.Inverse(rotation) * (p - position);
-            var s = lossyScale;
-            return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
-        }
-        public void Translate(Vector3 translation) { localPosition += translation; }
     }
 }

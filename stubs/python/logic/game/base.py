@@ -4,6 +4,8 @@
 
 
 class Obj(object):
+    """Obj(**kw): a plain object with these attributes (e.g. a ui_meta for effect())."""
+
     def __init__(self, **kw):
         self.__dict__.update(kw)
 

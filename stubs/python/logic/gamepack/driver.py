@@ -225,10 +225,21 @@ def live():
     gemit('game_live', None)
 
 
-def begin(name, involved=None, **attrs):
-    """begin(name, involved=None, **attrs): begin an input transaction (involving everyone by default); attrs go on it (mapping, cards ...)."""
-    t = InputTransaction(G(), name, involved or G().players, **attrs)
-    _emit(t.game, 'user_input_transaction_begin', t)
+def _mapping(players, chars):
+    chs = [CharChoice(_chars[n] if isinstance(n, str) else n) for n in chars]
+    return dict((p, chs) for p in players)
+
+
+def begin(name, involved=None, kind=None, chars=None, n=None, **attrs):
+    """begin(name, involved=None, kind=None, chars=None, n=None, **attrs): begin an input transaction (involving everyone by default); a girl kind gets mapping (each involved player -> choices of chars, default all characters), a harvest kind gets cards (n from the deck top, default one per player); attrs go on it."""
+    g = G()
+    t = InputTransaction(g, name, involved or g.players, **attrs)
+    kind = kind or _il.TRANS.get(name)
+    if kind == 'girl' and getattr(t, 'mapping', None) is None:
+        t.mapping = _mapping(t.involved, chars or CHARACTERS)
+    if kind == 'harvest' and getattr(t, 'cards', None) is None:
+        t.cards = list(g.deck.cards[:n or len(g.players)])
+    _emit(g, 'user_input_transaction_begin', t)
     return t
 
 
@@ -248,20 +259,14 @@ def prompt(trans, kind=None, actor=None, timeout=25, **attrs):
         ini = d.setdefault('initiator', actions.Action(actor, actor))
         if 'buttons' in d:
             ini.ui_meta = Obj(choose_option_buttons=d.pop('buttons'), choose_option_prompt=d.pop('prompt', u'请选择'))
-    elif kind in ('girl', 'sorter'):
-        chs = [CharChoice(_chars[n] if isinstance(n, str) else n) for n in d.pop('chars', CHARACTERS)]
-        if kind == 'girl' and getattr(trans, 'mapping', None) is None:
-            trans.mapping = dict((p, chs) for p in trans.involved)
-        elif kind == 'sorter':
-            d.setdefault('mapping', dict((p, chs) for p in trans.involved))
+    elif kind == 'sorter':
+        d.setdefault('mapping', _mapping(trans.involved, d.pop('chars', CHARACTERS)))
     elif kind == 'card':
         d.setdefault('cards', list(actor.cards))
     elif kind == 'peer':
         d.setdefault('target', g.players[(g.players.index(actor) + 1) % len(g.players)])
     elif kind == 'harvest':
-        if getattr(trans, 'cards', None) is None:
-            trans.cards = list(g.deck.cards[:d.pop('n', len(g.players))])
-        d['cards'] = trans.cards
+        d.setdefault('cards', trans.cards)
     elif kind in ('hopemask', 'prophet'):
         d.setdefault('cards', list(g.deck.cards[:d.pop('n', 5)]))
     elif kind == 'dialog':
@@ -277,8 +282,11 @@ def prompt(trans, kind=None, actor=None, timeout=25, **attrs):
 
 
 def ask(name, kind=None, actor=None, timeout=25, involved=None, **attrs):
-    """ask(name, kind=None, actor=None, timeout=25, involved=None, **attrs): begin transaction name involving actor (default me) and prompt it; it ends by itself when the input finishes. Kinds: action passive reject option girl card peer harvest hopemask prophet dialog sorter. Returns the inputlet (.trans is the transaction)."""
-    t = begin(name, involved or [actor or G().me])
+    """ask(name, kind=None, actor=None, timeout=25, involved=None, **attrs): begin transaction name involving actor (default me) and prompt it; it ends by itself when the input finishes. Kinds: action passive reject option girl card peer harvest hopemask prophet dialog sorter (default from the name). Returns the inputlet (.trans is the transaction)."""
+    kind = kind or _il.TRANS.get(name, 'action')
+    ta = dict((k, attrs.pop(k)) for k in ('chars', 'n', 'mapping', 'cards') if k in attrs) \
+        if kind in ('girl', 'harvest') else {}
+    t = begin(name, involved or [actor or G().me], kind, **ta)
     t.auto_end = True
     return prompt(t, kind, actor, timeout, **attrs)
 
