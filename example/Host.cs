@@ -159,24 +159,27 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
             return Convert.ChangeType(s, t, Inv);
         }
 
+        // As NGUI: OnDragStart, the move, then OnDragEnd over the drop surface (UICamera.hoveredObject), which a
+        // UIDragDropItem answers by moving into the surface's grid; other objects are moved under TO here.
         static string Drag(string[] a)
         {
             var go = Find(a[0]);
+            var to = a.Length > 2 ? Find(a[2]) : null;
             var t = go.transform;
-            var from = t.parent;
             go.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
-            if (a.Length > 2) {
-                t.parent = Find(a[2]).transform;
-                NGUITools.MarkParentAsChanged(go);
-            }
             var p = t.localPosition;
             t.localPosition = new Vector3(float.Parse(a[1], Inv), p.y, p.z);
-            go.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
-            foreach (var parent in new[] { from, t.parent }) {
-                var grid = parent == null ? null : parent.GetComponent<UIGrid>();
-                if (grid != null)
-                    grid.repositionNow = true;
+            if (to != null && go.GetComponent<UIDragDropItem>() == null) {
+                var from = t.parent;
+                t.parent = to.transform;
+                NGUITools.MarkParentAsChanged(go);
+                foreach (var g in new[] { from, t.parent })
+                    if (g != null && g.GetComponent<UIGrid>() != null)
+                        g.GetComponent<UIGrid>().repositionNow = true;
             }
+            UICamera.hoveredObject = to;
+            go.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+            UICamera.hoveredObject = null;
             EngineHost.Frame();
             return "";
         }

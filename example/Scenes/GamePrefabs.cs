@@ -36,6 +36,12 @@ namespace Example
             return go;
         }
 
+        public static T At<T>(this T c, float x, float y) where T : Component
+        {
+            c.gameObject.At(x, y);
+            return c;
+        }
+
         public static T Size<T>(this T w, int width, int height) where T : UIWidget
         {
             w.width = width;
@@ -120,31 +126,31 @@ namespace Example
             go.AddComponent<UISprite>().Size(91, 125);
             var cs = go.AddComponent<CardSprite>();
             go.AddComponent<Animation>();
-            cs.NumberSprite = Sprite(go, "Number").At(-36, 50).GetComponent<UISprite>();
-            cs.SuitSprite = Sprite(go, "Suit").At(-36, 30).GetComponent<UISprite>();
+            cs.NumberSprite = Sprite(go, "Number").At(-36, 50);
+            cs.SuitSprite = Sprite(go, "Suit").At(-36, 30);
             cs.ShownCardTag = Sprite(go, "ShownTag", "tag-shown", false).gameObject;
             cs.EquipCardTag = Sprite(go, "EquipTag", "tag-equip", false).gameObject;
             go.AddComponent<CardDestroyer>().enabled = false;  // enabled when the fade ends
             return cs;
         }
 
-        public static GameObject Card
+        public static GameObject CardPrefab
         {
             get
             {
                 return Cached(ref _card, "Card", go => {
-                    BuildCard(go).TooltipPrefab = CardTooltip;
+                    BuildCard(go).TooltipPrefab = CardTooltipPrefab;
                     go.AddComponent<FireTooltipOnLongPress>();
                 });
             }
         }
 
-        public static GameObject MorphCard
+        public static GameObject MorphCardPrefab
         {
             get { return Cached(ref _morphCard, "MorphCard", go => { BuildCard(go); go.AddComponent<UIToggle>(); }); }
         }
 
-        public static GameObject CardTooltip
+        public static GameObject CardTooltipPrefab
         {
             get
             {
@@ -152,20 +158,20 @@ namespace Example
                     go.AddComponent<UISprite>().Size(300, 160).spriteName = "tooltip";
                     var t = go.AddComponent<CardTooltip>();
                     t.CardSprite = BuildCard(Node(go, "Card").At(-90, 0));
-                    t.Description = Label(go, "Description").At(60, 0).GetComponent<UILabel>();
+                    t.Description = Label(go, "Description").At(60, 0);
                 });
             }
         }
 
-        public static GameObject CardRow
+        public static GameObject CardRowPrefab
         {
             get
             {
                 return Cached(ref _cardRow, "CardRow", go => {
                     go.AddComponent<UIWidget>().Size(700, 135);
                     var r = go.AddComponent<CardRow>();
-                    r.Label = Label(go, "Label").At(-300, 0).GetComponent<UILabel>();
-                    r.CardArea = Area(go, "Cards", 560, 125, Card);
+                    r.Label = Label(go, "Label").At(-300, 0);
+                    r.CardArea = Area(go, "Cards", 560, 125, CardPrefab);
                     r.CardArea.gameObject.At(-200, 0);
                 });
             }
@@ -179,11 +185,11 @@ namespace Example
             rows.Grid = go.AddComponent<UIGrid>();
             rows.Grid.cellHeight = 135;
             rows.Grid.maxPerLine = 1;
-            rows.RowPrefab = CardRow;
+            rows.RowPrefab = CardRowPrefab;
             return rows;
         }
 
-        public static GameObject SkillButton
+        public static GameObject SkillButtonPrefab
         {
             get
             {
@@ -203,20 +209,20 @@ namespace Example
         // ---- character tooltips and panels
         static GameObject _charTooltip, _charFigure, _shownCards, _result, _pindian, _showCards, _ray;
 
-        public static GameObject CharacterTooltip
+        public static GameObject CharacterTooltipPrefab
         {
             get
             {
                 return Cached(ref _charTooltip, "CharacterTooltip", go => {
                     go.AddComponent<UISprite>().Size(360, 160).spriteName = "tooltip";
                     var t = go.AddComponent<CharacterTooltip>();
-                    t.Portrait = Sprite(go, "Portrait").At(-120, 0).GetComponent<UISprite>();
-                    t.Description = Label(go, "Description").At(60, 0).GetComponent<UILabel>();
+                    t.Portrait = Sprite(go, "Portrait").At(-120, 0);
+                    t.Description = Label(go, "Description").At(60, 0);
                 });
             }
         }
 
-        public static GameObject CharacterFigure
+        public static GameObject CharacterFigurePrefab
         {
             get
             {
@@ -224,7 +230,7 @@ namespace Example
                     go.AddComponent<UIWidget>().Size(500, 400);
                     var f = go.AddComponent<CharacterFigure>();
                     f.Texture = Node(go, "Figure").At(-120, 0).AddComponent<UITexture>();
-                    f.Description = Label(go, "Description").At(150, 0).GetComponent<UILabel>();
+                    f.Description = Label(go, "Description").At(150, 0);
                 });
             }
         }
@@ -233,13 +239,13 @@ namespace Example
         public static CharacterTooltipIgniter TooltipIgniter(GameObject go)
         {
             var i = go.AddComponent<CharacterTooltipIgniter>();
-            i.CharacterTooltipPrefab = CharacterTooltip;
-            i.CharacterFigurePrefab = CharacterFigure;
+            i.CharacterTooltipPrefab = CharacterTooltipPrefab;
+            i.CharacterFigurePrefab = CharacterFigurePrefab;
             go.AddComponent<FireTooltipOnLongPress>();
             return i;
         }
 
-        public static GameObject ShownCardsPanel
+        public static GameObject ShownCardsPanelPrefab
         {
             get
             {
@@ -258,9 +264,9 @@ namespace Example
                 return Cached(ref _result, "ResultPanel", go => {
                     go.AddComponent<UISprite>().Size(600, 400).spriteName = "panel";
                     var r = go.AddComponent<ResultPanel>();
-                    r.Sprite = Sprite(go, "Result").At(0, 150).GetComponent<UISprite>();
+                    r.Sprite = Sprite(go, "Result").At(0, 150);
                     r.Label = Label(go, "Players");
-                    r.CloseLabel = Label(go, "Close").At(0, -170).GetComponent<UILabel>();
+                    r.CloseLabel = Label(go, "Close").At(0, -170);
                     go.AddComponent<ClickToDestroy>();
                 });
             }
@@ -276,8 +282,8 @@ namespace Example
                     var p = go.AddComponent<PindianEffect>();
                     var c = Node(go, "Container", false);
                     p.Container = c;
-                    p.SourceName = Label(c, "SourceName").At(-100, 90).GetComponent<UILabel>();
-                    p.TargetName = Label(c, "TargetName").At(100, 90).GetComponent<UILabel>();
+                    p.SourceName = Label(c, "SourceName").At(-100, 90);
+                    p.TargetName = Label(c, "TargetName").At(100, 90);
                     p.SourceCard = BuildCard(Node(c, "SourceCard").At(-100, 0));
                     p.TargetCard = BuildCard(Node(c, "TargetCard").At(100, 0));
                 });
@@ -291,9 +297,9 @@ namespace Example
                 return Cached(ref _showCards, "ShowCards", go => {
                     go.AddComponent<UISprite>().Size(100, 150).spriteName = "panel";
                     var s = go.AddComponent<ShowCards>();
-                    s.Title = Label(go, "Title").At(0, 80).GetComponent<UILabel>();
+                    s.Title = Label(go, "Title").At(0, 80);
                     s.Cards = Grid(go, "Cards", 95, 130);
-                    s.CardSpritePrefab = Card;
+                    s.CardSpritePrefab = CardPrefab;
                 });
             }
         }
@@ -350,7 +356,7 @@ namespace Example
             case "UIChooseOption": {
                 var h = Handler<UIChooseOption>("Center", 400, 120, false);
                 h.Content = Widget(h.gameObject, "Content", 400, 120, false).gameObject;
-                h.Prompt = Label(h.Content, "Prompt").At(0, 30).GetComponent<UILabel>();
+                h.Prompt = Label(h.Content, "Prompt").At(0, 30);
                 h.ButtonArea = Widget(h.Content, "Buttons", 400, 40).gameObject.At(0, -20);
                 h.CountDown = CountDown(h.gameObject);
                 h.ButtonPrefab = Cached(ref _optionButton, "OptionButton", go => {
@@ -363,7 +369,7 @@ namespace Example
             }
             case "UIChooseGirl": {
                 var h = Handler<UIChooseGirl>("Center", 400, 400, true);
-                h.Prompt = Label(h.gameObject, "Prompt").At(0, 220).GetComponent<UILabel>();
+                h.Prompt = Label(h.gameObject, "Prompt").At(0, 220);
                 h.Grid = Grid(h.gameObject, "Grid", 125, 165, 3);
                 h.CountDown = CountDown(h.gameObject);
                 h.SelectorPrefab = Cached(ref _girl, "GirlSelector", go => GirlSelector(go, 120, 160));
@@ -372,7 +378,7 @@ namespace Example
             }
             case "UIChooseIndividualCard": {
                 var h = Handler<UIChooseIndividualCard>("Center", 600, 140, true);
-                h.CardArea = Area(h.gameObject, "Cards", 560, 125, Card, true);
+                h.CardArea = Area(h.gameObject, "Cards", 560, 125, CardPrefab, true);
                 h.CountDown = CountDown(h.gameObject);
                 return h.gameObject;
             }
@@ -384,9 +390,9 @@ namespace Example
             }
             case "UIHarvestChoose": {
                 var h = Handler<UIHarvestChoose>("Center", 500, 300, true);
-                h.Prompt = Label(h.gameObject, "Prompt").At(0, 160).GetComponent<UILabel>();
+                h.Prompt = Label(h.gameObject, "Prompt").At(0, 160);
                 h.Cards = Grid(h.gameObject, "Cards", 95, 130, 5);
-                h.CardPrefab = Card;
+                h.CardPrefab = CardPrefab;
                 h.CountDown = CountDown(h.gameObject);
                 return h.gameObject;
             }
@@ -394,7 +400,7 @@ namespace Example
                 var h = Handler<UIKokoroHopeMask>("Center", 600, 300, false);
                 h.DeckTop = Pile(h.gameObject, "DeckTop", 70);
                 h.WhatYouGot = Pile(h.gameObject, "WhatYouGot", -70);
-                h.CardPrefab = Card;
+                h.CardPrefab = CardPrefab;
                 h.CountDown = CountDown(h.gameObject);
                 return h.gameObject;
             }
@@ -402,21 +408,23 @@ namespace Example
                 var h = Handler<UIRanProphet>("Center", 600, 300, false);
                 h.DeckTop = Pile(h.gameObject, "DeckTop", 70);
                 h.DeckBottom = Pile(h.gameObject, "DeckBottom", -70);
-                h.CardPrefab = Card;
+                h.CardPrefab = CardPrefab;
                 h.CountDown = CountDown(h.gameObject);
                 return h.gameObject;
             }
             case "UIGalgameDialog": {
                 var h = Handler<UIGalgameDialog>("Dialog", 800, 200, false);
-                h.Avatar = Sprite(h.gameObject, "Avatar").At(-330, 0).GetComponent<UISprite>();
-                h.Name = Label(h.gameObject, "Name").At(-150, 70).GetComponent<UILabel>();
-                h.Dialog = Label(h.gameObject, "Dialog").At(0, 0).GetComponent<UILabel>();
+                h.Avatar = Sprite(h.gameObject, "Avatar").At(-330, 0);
+                h.Name = Label(h.gameObject, "Name").At(-150, 70);
+                h.Dialog = Label(h.gameObject, "Dialog").At(0, 0);
                 h.Voice = h.gameObject.AddComponent<AudioSource>();
                 return h.gameObject;
             }
             case "UICharacterSorter": {
                 var h = Handler<UICharacterSorter>("Center", 500, 165, true);
-                h.Sorter = Grid(h.gameObject, "Sorter", 100, 135).gameObject;
+                var sorter = Grid(h.gameObject, "Sorter", 100, 135);
+                sorter.sorting = UIGrid.Sorting.Horizontal;
+                h.Sorter = sorter.gameObject;
                 h.Dark = Sprite(h.gameObject, "Dark", "dark").Size(100, 135).gameObject;
                 h.CountDown = CountDown(h.gameObject);
                 h.SelectorPrefab = Cached(ref _sorterGirl, "SorterGirlSelector", go => {
@@ -441,6 +449,7 @@ namespace Example
         static UIGrid Pile(GameObject p, string name, float y)
         {
             var g = Grid(p, name, 95, 130);
+            g.sorting = UIGrid.Sorting.Horizontal;
             g.gameObject.At(-250, y);
             g.gameObject.AddComponent<UIWidget>().Size(600, 130);
             g.gameObject.AddComponent<UIDragDropContainer>();
@@ -459,7 +468,7 @@ namespace Example
 
         public static string[] HandlerPositions = { "Action", "Center", "Dialog" };
 
-        public static GameObject MorphingCardSelection
+        public static GameObject MorphingPrefab
         {
             get
             {
@@ -467,7 +476,7 @@ namespace Example
                     go.AddComponent<UIWidget>().Size(500, 140);
                     var m = go.AddComponent<MorphingCardSelection>();
                     m.Grid = Grid(go, "Grid", 95, 130);
-                    m.CardPrefab = MorphCard;
+                    m.CardPrefab = MorphCardPrefab;
                 });
             }
         }

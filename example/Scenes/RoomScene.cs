@@ -19,14 +19,23 @@ namespace Example
         /// <summary>Transaction name (InputTransaction.name of the Python stand-in) -> handler class.</summary>
         public static readonly string[][] InputHandlers = {
             new[] { "ActionStageAction", "UIDoActionStage" },
-            new[] { "ActionStageAction", "UIDoActionStage" },
+            new[] { "AskForCard", "UIDoPassiveAction" },
+            new[] { "AskForRejectAction", "UIDoRejectCardResponse" },
+            new[] { "ChooseOption", "UIChooseOption" },
+            new[] { "ChooseGirl", "UIChooseGirl" },
+            new[] { "ChooseIndividualCard", "UIChooseIndividualCard" },
+            new[] { "ChoosePeerCard", "UIChoosePeerCard" },
+            new[] { "HarvestChoose", "UIHarvestChoose" },
+            new[] { "HopeMask", "UIKokoroHopeMask" },
+            new[] { "Prophet", "UIRanProphet" },
+            new[] { "GalgameDialog", "UIGalgameDialog" },
+            new[] { "SortCharacter", "UICharacterSorter" },
         };
 
         public static void Build(string mode, int seats)
         {
             var root = CommonUi.CreateUiRoot(mode + "Room");
-            CommonUi.AddCommon(root);
-            var danmaku = root.GetComponentsInChildren<Danmaku>(true).FirstOrDefault();
+            var danmaku = CommonUi.AddCommon(root);
 
             var ui = Node(root, "UI");
             ui.AddComponent<UIPanel>();
@@ -60,7 +69,7 @@ namespace Example
 
             // operation zone
             var op = Widget(ui, "Operation", 900, 200).gameObject.At(0, -300);
-            var hand = Area(op, "Hand", 600, 125, Card);
+            var hand = Area(op, "Hand", 600, 125, CardPrefab);
             var hca = hand.gameObject.AddComponent<HandCardArea>();
             hca.GameUi = gameUi;
             hand.gameObject.AddComponent<GameUIEventSink>();
@@ -75,7 +84,7 @@ namespace Example
             ss.Active = Widget(skillsGo, "Active", 130, 100);
             ss.Passive = Widget(skillsGo, "Passive", 130, 60);
             ss.GameUi = gameUi;
-            ss.SkillButtonPrefab = SkillButton;
+            ss.SkillButtonPrefab = SkillButtonPrefab;
 
             var btns = Node(op, "Buttons").At(0, 100);
             var cb = btns.AddComponent<CommonButtons>();
@@ -90,11 +99,11 @@ namespace Example
             gameUi.CommonButtons = cb;
 
             // deck, dropped cards, effects
-            var deck = Area(ui, "Deck", 91, 125, Card);
+            var deck = Area(ui, "Deck", 91, 125, CardPrefab);
             deck.gameObject.At(-450, 250);
             var count = Label(deck.gameObject, "Count", "");
             count.gameObject.AddComponent<DeckIndicator>().Label = count;
-            var dropped = Area(ui, "Dropped", 500, 125, Card, true);
+            var dropped = Area(ui, "Dropped", 500, 125, CardPrefab, true);
 
             var fx = Widget(ui, "Effects", 1000, 600).gameObject;
             var ge = fx.AddComponent<GameEffects>();
@@ -103,7 +112,7 @@ namespace Example
             ge.HandCardArea = hand;
             ge.GameUi = gameUi;
             ge.Danmaku = danmaku;
-            ge.CardPrefab = Card;
+            ge.CardPrefab = CardPrefab;
             ge.Panel = fx;
             ge.ShowCardPrefab = ShowCardsPrefab;
             ge.PindianEffectPrefab = PindianEffectPrefab;
@@ -128,7 +137,7 @@ namespace Example
                 .ToArray();
             meta.InputHandlerUIs = InputHandlers
                 .Select(p => new UiMeta.PrefabItem { Name = p[0], Prefab = InputHandler(p[1]) }).ToArray();
-            meta.ParamsUIs = new[] { new UiMeta.PrefabItem { Name = "MorphingCardSelection", Prefab = MorphingCardSelection } };
+            meta.ParamsUIs = new[] { new UiMeta.PrefabItem { Name = "MorphingCardSelection", Prefab = MorphingPrefab } };
 
             // room commands (the inspector-wired buttons of a room)
             var room = Node(ui, "Room").At(400, -250);
@@ -145,7 +154,7 @@ namespace Example
             var cc = go.AddComponent<CharacterCard>();
             TooltipIgniter(go).CharacterCard = cc;
             cc.Background = Sprite(go, "Background", "squareshadow-gray").Size(160, 210);
-            cc.PlayerName = Label(go, "Name").At(0, 110).GetComponent<UILabel>();
+            cc.PlayerName = Label(go, "Name").At(0, 110);
             cc.FleedIndicator = Sprite(go, "Fleed", "fleed", false).gameObject;
             cc.DroppedIndicator = Sprite(go, "Dropped", "dropped", false).gameObject;
 
@@ -153,10 +162,10 @@ namespace Example
             cc.CharacterContent = c;
             cc.AvatarSprite = Sprite(c, "Avatar").Size(140, 180);
             cc.MissSprite = Sprite(c, "Dead", "dead", false).gameObject;
-            cc.NumCards = Label(c, "NumCards", "0").At(60, -85).GetComponent<UILabel>();
+            cc.NumCards = Label(c, "NumCards", "0").At(60, -85);
             var sci = cc.NumCards.gameObject.AddComponent<ShownCardsPanelIgniter>();
             sci.CharacterCard = cc;
-            sci.ShownCardsPanelPrefab = ShownCardsPanel;
+            sci.ShownCardsPanelPrefab = ShownCardsPanelPrefab;
 
             var hb = Node(c, "HealthBar").At(-60, -85).AddComponent<HealthBar>();
             hb.Discrete = Grid(hb.gameObject, "Discrete", 14, 14);
@@ -195,7 +204,7 @@ namespace Example
             ib.AutoHide = true;
             cc.Identity = ib;
 
-            cc.PortraitCardArea = Area(go, "Portrait", 150, 125, Card, true);
+            cc.PortraitCardArea = Area(go, "Portrait", 150, 125, CardPrefab, true);
             var se = Node(go, "SE").AddComponent<SEQueue>();
             se.Players = new[] { Node(se.gameObject, "A").AddComponent<AudioSource>(), Node(se.gameObject, "B").AddComponent<AudioSource>() };
             cc.SEQueue = se;

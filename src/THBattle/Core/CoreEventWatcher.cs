@@ -18,20 +18,20 @@ namespace THBattle {
     /// </summary>
     public class CoreEventWatcher : MonoBehaviour {
         void Awake() {
-            WarpGate.GameEvent += OnGameEvent;
-            WarpGate.SystemEvent += OnSystemEvent;
+            WarpGate.GameEvent += ForwardGameEvent;
+            WarpGate.SystemEvent += ForwardSystemEvent;
         }
 
         void OnDestroy() {
-            WarpGate.GameEvent -= OnGameEvent;
-            WarpGate.SystemEvent -= OnSystemEvent;
+            WarpGate.GameEvent -= ForwardGameEvent;
+            WarpGate.SystemEvent -= ForwardSystemEvent;
         }
 
-        void OnGameEvent(CoreEvent ev) {
+        void ForwardGameEvent(CoreEvent ev) {
             SendMessage("OnGameEvent", ev, SendMessageOptions.DontRequireReceiver);
         }
 
-        void OnSystemEvent(CoreEvent ev) {
+        void ForwardSystemEvent(CoreEvent ev) {
             SendMessage("OnSystemEvent", ev, SendMessageOptions.DontRequireReceiver);
         }
     }
