@@ -23,6 +23,7 @@ namespace Example
   call PATH METHOD [ARG...]  call a method of a component of the object (ARG: number, true/false,
                         text, or a PATH for an object/component parameter), then run a frame
   drag PATH X [TO]      drag the object to local x (under TO when given), drop it, run a frame
+  resize W H            set the screen (UIRoot) size, fire UICamera.onScreenResize, run a frame
   py LINE               run a Python line in client.unity.warpgate's namespace
   dump [PATH]           print the active objects under PATH (all roots when absent)
   help | quit
@@ -55,6 +56,17 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
                     return Call(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
                 case "drag":
                     return Drag(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                case "resize": {
+                    var a = Split(rest, 2);
+                    foreach (var r in UnityEngine.Object.FindObjectsOfType<UIRoot>()) {
+                        r.manualWidth = int.Parse(a[0]);
+                        r.manualHeight = int.Parse(a[1]);
+                    }
+                    if (UICamera.onScreenResize != null)
+                        UICamera.onScreenResize();
+                    EngineHost.Frame();
+                    return "";
+                }
                 case "py":
                     return Py(rest);
                 case "dump":

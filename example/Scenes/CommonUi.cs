@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using THBattle;
-using THBattle.Core;
 using THBattle.Scene.Common;
 using THBattle.Scene.Common.Chat;
 using THBattle.Scene.Common.Helpers;
@@ -174,8 +173,8 @@ namespace Example
             box.HistoryScrollView = history.AddComponent<UIScrollView>();
             box.HistoryLabel = Label(history, "Text");
             var views = Node(p, "Views");
-            View(box, views, "Chat", "default").value = true;
-            View(box, views, "Game", "game");
+            View(views, "Chat", "default", box).value = true;
+            View(views, "Game", "game", box);
             box.Input = Input(p, "Input");
             Button(p, "SendChat", box, "SendChat");
             Button(p, "SendSpeaker", box, "SendSpeaker");
@@ -183,11 +182,13 @@ namespace Example
             return _chatBox = p;
         }
 
-        static UIToggle View(ChatBox box, GameObject views, string name, string type)
+        // onChange calls ChatBox.OnViewToggle(this toggle), as the editor wires it.
+        static UIToggle View(GameObject views, string name, string type, ChatBox box)
         {
             var t = Node(views, name).AddComponent<UIToggle>();
             t.group = 101;
             t.gameObject.AddComponent<TagData>().StringValue = type;
+            t.onChange.Add(new EventDelegate(box, "OnViewToggle") { parameters = new[] { new EventDelegate.Parameter { obj = t } } });
             return t;
         }
 

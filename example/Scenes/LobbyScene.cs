@@ -1,7 +1,6 @@
 // Example host: the Lobby scene (games list, account, create-game dialog, news nag, disconnect) and its prefabs.
 using UnityEngine;
 using THBattle;
-using THBattle.Core;
 using THBattle.Scene.Common;
 using THBattle.Scene.Common.Helpers;
 using THBattle.Scene.Lobby;
@@ -16,11 +15,10 @@ namespace Example
         public static void Build()
         {
             var root = CreateUiRoot("Lobby");
-            var screen = Widget(root, "Screen", 1280, 720);
             var ui = Node(root, "UI");
             ui.AddComponent<UIPanel>();
             var scale = ui.AddComponent<AutoScale>();
-            scale.Variable = screen;
+            scale.Variable = root.GetComponent<UIPanel>();
             scale.Fixed = Widget(ui, "Frame", 1136, 640);
 
             var background = Sprite(ui, "Background", "lobby-bg");

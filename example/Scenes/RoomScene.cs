@@ -173,6 +173,7 @@ namespace Example
                 Sprite(hb.Discrete.gameObject, i.ToString(), "taichi-white").Size(14, 14);
             hb.Numbered = Node(hb.gameObject, "Numbered", false);
             hb.HpLabel = Label(hb.Numbered, "Hp");
+            cc.HealthBar = hb;
 
             var eq = Node(c, "Equips").At(0, -40).AddComponent<Equips>();
             var slots = new[] { "Weapon", "Shield", "Accessory", "OffensiveUfo", "DefensiveUfo", "Special" };
@@ -183,9 +184,11 @@ namespace Example
             eq.OffensiveUfo = labels[3];
             eq.DefensiveUfo = labels[4];
             eq.Special = labels[5];
+            cc.Equips = eq;
 
             var tags = Widget(c, "Tags", 140, 24).gameObject.At(0, 60).AddComponent<Tags>();
             tags.Meta = meta;
+            cc.Tags = tags;
             for (int i = 0; i < 4; i++)
                 Sprite(tags.gameObject, i.ToString(), null, false).gameObject.At(i * 26 - 40, 0)
                     .AddComponent<UISpriteAnimation>().enabled = false;
@@ -194,6 +197,7 @@ namespace Example
             d.WeaponRange = Label(d.gameObject, "Range", "1");
             d.Offensive = Label(d.gameObject, "Offensive", "", false);
             d.Defensive = Label(d.gameObject, "Defensive", "", false);
+            cc.Distances = d;
 
             var idGo = Sprite(go, "Identity", "identity-unknown").gameObject.At(60, 90);
             idGo.AddComponent<Animation>();

@@ -72,6 +72,8 @@ public class EventDelegate
 {
     public delegate void Callback();
     public bool oneShot;
+    [System.Serializable] public class Parameter { public Object obj; }
+    public Parameter[] parameters;
     [SerializeField] MonoBehaviour mTarget;
     [SerializeField] string mMethodName;
     Callback mCallback;
@@ -91,6 +93,12 @@ public class EventDelegate
         if (mMethodName != null)
         {
             if (mTarget == null) return false;
+            if (parameters != null && parameters.Length > 0)
+            {
+                mTarget.GetType().GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(mTarget, System.Array.ConvertAll(parameters, p => (object)p.obj));
+                return true;
+            }
             if (mCallback == null)
                 mCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName);
         }
