@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using THBattle.Core;
 using THBattle.Scene.Common.Helpers;
 using THBattle.Scene.Common;
 using THBattle.Scene.Game;
@@ -131,6 +130,7 @@ namespace Example
             cs.ShownCardTag = Sprite(go, "ShownTag", "tag-shown", false).gameObject;
             cs.EquipCardTag = Sprite(go, "EquipTag", "tag-equip", false).gameObject;
             go.AddComponent<CardDestroyer>().enabled = false;  // enabled when the fade ends
+            go.AddComponent<FadeClip>();
             return cs;
         }
 
@@ -478,6 +478,25 @@ namespace Example
                     m.Grid = Grid(go, "Grid", 95, 130);
                     m.CardPrefab = MorphCardPrefab;
                 });
+            }
+        }
+    }
+
+    /// <summary>Plays the part of the card's Fade clip: half a second after it starts, its last key enables the CardDestroyer.</summary>
+    public class FadeClip : MonoBehaviour
+    {
+        float _start = -1;
+
+        void Update()
+        {
+            var anim = GetComponent<Animation>();
+            if (!anim.IsPlaying("Fade"))
+                return;
+            if (_start < 0)
+                _start = Time.time;
+            else if (Time.time - _start >= 0.5f) {
+                anim.Stop("Fade");
+                GetComponent<CardDestroyer>().enabled = true;
             }
         }
     }

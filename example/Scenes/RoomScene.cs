@@ -1,8 +1,8 @@
 // Example host: the game room scene "<Mode>Room" built in code from the project's game components.
 using System;
 using System.Linq;
-using UnityEngine;
 using THBattle;
+using UnityEngine;
 using THBattle.Core;
 using THBattle.Scene.Common;
 using THBattle.Scene.Game;
