@@ -18,9 +18,10 @@ namespace THBattle.Tests
         }
 
         [Fact]
-        public void J11_ChatKindsReachTheDanmaku_ChatBoxShowsHistoryAndSends()
+        public void J11_ChatKindsReachTheDanmaku_ChatBoxShowsTheToggledHistoryAndSends()
         {
             Lobby();
+            Danmaku.AddHistory("c0", "game");
             Do("py chat_from('bob', 'c1'); chat_from('bob', 'c2', True); speaker_from('beta', 'bob', 'c3'); "
                 + "speaker_from('zeta', 'bob', 'c4'); system_msg('c5')");
             Frames(1);
@@ -30,6 +31,10 @@ namespace THBattle.Tests
             Do("click Lobby/ChatButton");
             Frames(1);
             Assert.EndsWith(string.Concat(lines.Select(l => "[000000]" + l + "[-]\n")) + "[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
+            Do("click Lobby/ChatBox/Views/Game");
+            Assert.EndsWith("[000000]c0[-]\n[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
+            Do("click Lobby/ChatBox/Views/Chat");
+            Assert.EndsWith("[000000]" + lines[4] + "[-]\n[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
 
             Do("input Lobby/ChatBox/Input c6");
             var log = Out(() => Do("click Lobby/ChatBox/SendChat"));
@@ -44,18 +49,6 @@ namespace THBattle.Tests
                 Danmakus("Lobby").Skip(5));
         }
 
-        [Fact]
-        public void J11_ChatBoxShowsTheToggledView()
-        {
-            Lobby();
-            Danmaku.AddHistory("j11 game line", "game");
-            Do("click Lobby/ChatButton");
-            Do("click Lobby/ChatBox/Views/Game");
-            Assert.Contains("j11 game line", Text("Lobby/ChatBox/History/Text"));
-            Do("click Lobby/ChatBox/Views/Chat");
-            Assert.DoesNotContain("j11 game line", Text("Lobby/ChatBox/History/Text"));
-        }
-    
         [Fact]
         public void J12_DanmakuRowsReused_LabelsScrollAwayAndGo_HistoryPerType_ClearedByAGameScene()
         {
@@ -104,7 +97,7 @@ namespace THBattle.Tests
             Room("Duel");
             var gid = PyOut("current_game().gameid");
             Do("click DuelRoom/BugReportButton");
-            Do("input DuelRoom/BugReport/Input  ");
+            Find("DuelRoom/BugReport/Input").GetComponent<UIInput>().value = " \n ";
             var log = Out(() => { Do("click DuelRoom/BugReport/Send"); Frames(2); });
             Assert.DoesNotContain("[report]", log);
             Assert.True(Find("DuelRoom/BugReport/Send").GetComponent<UIButton>().isEnabled);

@@ -2,6 +2,7 @@
 # Stand-in for the game's Python logic (not the real thing): helpers for whoever runs the example
 # host to drive the game with `py LINE` (client.unity.warpgate imports them into its namespace).
 # Every event follows from a call and its arguments; `py game_helpers()` lists them.
+import gevent
 from game.base import Obj, InputTransaction, Irp, emit as _emit
 from gamepack.thb import actions, inputlets as _il
 from gamepack.thb.cards import Card, classes as _cards
@@ -157,15 +158,20 @@ def fatetell(player, card=None):
 
 
 def pindian(a, b, ca=None, cb=None):
-    """pindian(a, b, ca=None, cb=None): a and b compare cards (default their first hand cards): Pindian before, pindian_card_chosen twice, pindian_card_revealed, cards dropped, after (a wins with the higher number)."""
+    """pindian(a, b, ca=None, cb=None): a and b compare cards (default their first hand cards): Pindian before, then one a frame: pindian_card_chosen twice, pindian_card_revealed with the cards dropped and after (a wins with the higher number)."""
     ca, cb = ca or a.cards[0], cb or b.cards[0]
     act = _run(actions.Pindian(a, b, source_card=ca, target_card=cb), 'before')
-    gemit('pindian_card_chosen', (a, ca))
-    gemit('pindian_card_chosen', (b, cb))
-    gemit('pindian_card_revealed', act)
-    migrate([ca, cb], 'drop', act)
     act.succeeded = ca.number > cb.number
-    return _run(act, 'after')
+
+    def rest():
+        gemit('pindian_card_revealed', act)
+        migrate([ca, cb], 'drop', act)
+        _run(act, 'after')
+    # one step a frame, as the players choose in turn
+    steps = [lambda: gemit('pindian_card_chosen', (a, ca)), lambda: gemit('pindian_card_chosen', (b, cb)), rest]
+    for i, f in enumerate(steps):
+        gevent.spawn_later(0.00005 * (i + 2) - 1e-9, f)
+    return act
 
 
 def reveal_identity(player, to=None):
