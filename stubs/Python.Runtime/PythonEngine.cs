@@ -47,6 +47,7 @@ def run(c, mode, fn, g, l):
         {
             if (_engine != null) return;
             _engine = IronPython.Hosting.Python.CreateEngine();
+            _engine.Runtime.IO.SetOutput(new ConsoleOut(), System.Text.Encoding.UTF8);
             _helpers = _engine.CreateScope();
             _engine.CreateScriptSourceFromString(Helpers, "<bridge>", SourceCodeKind.File).Execute(_helpers);
             _gil = new object();
@@ -181,4 +182,24 @@ def run(c, mode, fn, g, l):
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ForbidPythonThreadsAttribute : Attribute { }
+
+    // Python's stdout writes to whatever Console.Out is at the time.
+    class ConsoleOut : System.IO.Stream
+    {
+        readonly System.Text.Decoder _utf8 = System.Text.Encoding.UTF8.GetDecoder();
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            var chars = new char[count];
+            System.Console.Out.Write(chars, 0, _utf8.GetChars(buffer, offset, count, chars, 0));
+        }
+        public override bool CanRead { get { return false; } }
+        public override bool CanSeek { get { return false; } }
+        public override bool CanWrite { get { return true; } }
+        public override long Length { get { return 0; } }
+        public override long Position { get { return 0; } set { } }
+        public override void Flush() { }
+        public override int Read(byte[] buffer, int offset, int count) { return 0; }
+        public override long Seek(long offset, System.IO.SeekOrigin origin) { return 0; }
+        public override void SetLength(long value) { }
+    }
 }

@@ -21,7 +21,7 @@ namespace THBattle.Tests
         public void J11_ChatKindsReachTheDanmaku_ChatBoxShowsTheToggledHistoryAndSends()
         {
             Lobby();
-            Danmaku.AddHistory("c0", "game");
+            Danmaku.AddHistory("|B|cff0000ffc0|r", "game");
             Do("py chat_from('bob', 'c1'); chat_from('bob', 'c2', True); speaker_from('beta', 'bob', 'c3'); "
                 + "speaker_from('zeta', 'bob', 'c4'); system_msg('c5')");
             Frames(1);
@@ -32,7 +32,7 @@ namespace THBattle.Tests
             Frames(1);
             Assert.EndsWith(string.Concat(lines.Select(l => "[000000]" + l + "[-]\n")) + "[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
             Do("click Lobby/ChatBox/Views/Game");
-            Assert.EndsWith("[000000]c0[-]\n[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
+            Assert.EndsWith("[000000][b][ff0000]c0[-][/b][-]\n[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
             Do("click Lobby/ChatBox/Views/Chat");
             Assert.EndsWith("[000000]" + lines[4] + "[-]\n[000000][-]\n", Text("Lobby/ChatBox/History/Text"));
 

@@ -23,14 +23,6 @@ namespace THBattle.Tests
 
     public static class U
     {
-        // The Python stand-in's print writes to the stdout of the engine's start, not to Console.Out
-        // (stubs/Python.Runtime/PythonEngine.cs creates the engine without IO setup): send it to Console.Out.
-        static U()
-        {
-            Do("py import clr, sys\nclr.AddReference('System.Console')\nimport System\nclass _ToConsole(object):\n    def write(self, s): System.Console.Out.Write(s)\n"
-                + "    def flush(self): pass\nsys.stdout = _ToConsole()");
-        }
-
         // A host command that prints nothing when it works (click, input, py ...).
         public static void Do(string cmd)
         {

@@ -278,6 +278,7 @@ class Executive(object):
         if not permit:
             return
         if r and not r.started and None in r.seats:
+            self.exit_game()  # a server takes me out of the room I'm in first
             self._enter(r)
         else:
             emit_system_event('lobby_error', 'cant_join_game')
