@@ -41,13 +41,6 @@ public static class NGUITools
     // NGUI refreshes cached panels and anchors here; this stand-in looks them up each time.
     public static void MarkParentAsChanged(GameObject go) { }
 
-    public static void NormalizeDepths()
-    {
-        NormalizeWidgetDepths();
-        int i = 0;
-        foreach (var p in Object.FindObjectsOfType<UIPanel>().OrderBy(x => x.depth)) p.depth = i++;
-    }
-
     public static void NormalizeWidgetDepths()
     {
         NormalizeWidgetDepths(Object.FindObjectsOfType<UIWidget>());

@@ -57,7 +57,6 @@ namespace UnityEngine
             return e.GetType().FullName + ": " + e.Message + (at == null ? "" : " (" + at.Trim() + ")");
         }
         public static void Log(object message) { Write("[log] ", message); }
-        public static void LogFormat(string format, params object[] args) { Write("[log] ", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warn] ", message); }
         public static void LogError(object message) { Write("[error] ", message); }
         public static void LogException(Exception exception) { Write("[error] ", exception); }
@@ -100,9 +99,7 @@ namespace UnityEngine
         static string Get(string key) { D.TryGetValue(key, out var v); return v; }
 
         public static void Save() { File.WriteAllLines(Path.Combine(Application.persistentDataPath, "playerprefs.txt"), D.Select(kv => Esc(kv.Key) + "\t" + Esc(kv.Value))); }
-        public static bool HasKey(string key) { return D.ContainsKey(key); }
         public static void SetInt(string key, int value) { Set(key, value.ToString()); }
-        public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(Get(key), out var v) ? v : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
     }

@@ -335,7 +335,7 @@ namespace UnityEngine
 
         // --- Instantiate: Unity-style serialization copy of a whole hierarchy ---
 
-        internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var src = original as GameObject ?? (original as Component)?.go;
@@ -345,7 +345,6 @@ namespace UnityEngine
             dst.name = src.name + "(Clone)";
             foreach (var kv in map.ToArray())
                 if (kv.Key is Component sc && !(sc is Transform)) CopyFields(sc, kv.Value, map);
-            if (pos.HasValue) { dst.transform.localPosition = pos.Value; dst.transform.localRotation = rot.Value; }
             RefreshTree(dst);
             return (Object)map[original];
         }

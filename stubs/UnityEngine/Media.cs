@@ -25,13 +25,11 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        byte[] _data;
-        public byte[] EncodeToPNG() { return _data; } // the bytes LoadImage got
-        // Keeps the bytes; reads the size from a PNG or JPEG header (an unknown format gives Unity's 8x8 "?" and false).
+        // Reads the size from a PNG or JPEG header (an unknown format gives Unity's 8x8 "?" and false).
         public bool LoadImage(byte[] data)
         {
             int w = 0, h = 0;
-            var d = _data = data ?? new byte[0];
+            var d = data ?? new byte[0];
             if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G') { w = BE(d, 16, 4); h = BE(d, 20, 4); }
             else if (d.Length > 4 && d[0] == 0xFF && d[1] == 0xD8)
                 for (int i = 2; i + 9 < d.Length && d[i] == 0xFF; i += 2 + BE(d, i + 2, 2))
@@ -138,7 +136,6 @@ namespace UnityEngine
         public void PlayScheduled(double time) { PlayAt(Math.Max(time, Time.now)); }
         void PlayAt(double start) { _start = start - _pausedAt; _pausedAt = 0; _playing = true; }
         public void Stop() { _playing = false; _pausedAt = 0; _oneShotEnd = 0; }
-        public void Pause() { if (!_playing) return; _pausedAt = time; _playing = false; }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1); }
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool _dead;
 
         public virtual string name { get { return _name; } set { _name = value; } }
-        public int GetInstanceID() { return _id; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return _id; }
         public override bool Equals(object o) { return (o == null || o is Object) && Same(this, o as Object); }
@@ -27,14 +26,12 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !Same(a, b); }
         public static implicit operator bool(Object o) { return !(o is null) && !o._dead; }
 
-        public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
+        public static Object Instantiate(Object original) { return Engine.Clone(original); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original); }
         internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o._id = ++_nextId; return o; }
 
         public static void Destroy(Object obj) { Engine.Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
