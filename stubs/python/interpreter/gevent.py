@@ -10,10 +10,6 @@ def spawn_later(seconds, fn, *args):
     _pending.append([now + seconds, _seq[0], fn, args])
 
 
-def spawn(fn, *args):
-    spawn_later(0, fn, *args)
-
-
 def sleep(seconds=0):
     global now
     now += seconds
