@@ -27,7 +27,6 @@ class THBGame(Game, Obj):
         Obj.__init__(self, gameid=gameid, name=name, players=[], me=None, winners=[], inputs=[],
                      current_turn=None, deck=Obj(cards=CardList(None, 'deck')),
                      droppedcards=CardList(None, 'droppedcard'))
-        self.__name__ = type(self).__name__
         for i in range(52):
             c = card_classes[DECK[i % len(DECK)]](i % 4 + 1, i // 4 + 1, self.deck.cards)
             self.deck.cards.append(c)
