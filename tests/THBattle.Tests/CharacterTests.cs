@@ -112,7 +112,9 @@ namespace THBattle.Tests
             Assert.Equal("[000000][b]魂魄妖梦[/b] 体力：4\n二刀流：你的攻击范围为2。[-]", t.Description.text);
             Do("call " + Lvl + "/UI/Seats/1/CharacterCard OnTooltip false");
             Do("call " + Lvl + "/UI/Seats/3/CharacterCard OnTooltip true");
-            Assert.StartsWith("[000000][b]博丽灵梦[/b]", In<CharacterFigure>("Input/Tooltip").Description.text);
+            var f = In<CharacterFigure>("Input/Tooltip");
+            Assert.StartsWith("[000000][b]博丽灵梦[/b]", f.Description.text);
+            Assert.Equal("thb-figure-reimu", f.Texture.mainTexture.name);
             Assert.Equal(1, Kids("Input/Tooltip"));
 
             Click("Seats/1/CharacterCard/Content/NumCards");

@@ -86,21 +86,19 @@ namespace THBattle.Tests
         {
             Live();
             var game = Danmaku.GetHistory("game");
-            WithVoices(() => {
-                Py("deal(ME(), 1)", "use(ME(), ME().cards[0], P(3))");
-                Assert.Contains("[b][ff0000]>> [-][/b][208020]【十六夜咲夜】[-]对[208020]【魂魄妖梦】[-]使用了[0000ff]♠A 弹幕[-]。", game);
-                Assert.Contains(Seat(0).SEQueue.Players, p => p.isPlaying && p.clip.name == "thb-cv-card_attack");
-                var ray = R("Seats/Ray").GetComponent<TweenWidth>();
-                var d = Seat(1).transform.parent.localPosition - Seat(0).transform.parent.localPosition;
-                Assert.Equal((int)System.Math.Sqrt(d.x * d.x + d.y * d.y), ray.to);
-                Assert.True(Seat(1).GetComponent<Animation>().IsPlaying("Shake"));
-                Frames(40);
-                Assert.True(ray == null);
+            Py("deal(ME(), 1)", "use(ME(), ME().cards[0], P(3))");
+            Assert.Contains("[b][ff0000]>> [-][/b][208020]【十六夜咲夜】[-]对[208020]【魂魄妖梦】[-]使用了[0000ff]♠A 弹幕[-]。", game);
+            Assert.Contains(Seat(0).SEQueue.Players, p => p.isPlaying && p.clip.name == "thb-cv-card_attack");
+            var ray = R("Seats/Ray").GetComponent<TweenWidth>();
+            var d = Seat(1).transform.parent.localPosition - Seat(0).transform.parent.localPosition;
+            Assert.Equal((int)System.Math.Sqrt(d.x * d.x + d.y * d.y), ray.to);
+            Assert.True(Seat(1).GetComponent<Animation>().IsPlaying("Shake"));
+            Frames(40);
+            Assert.True(ray == null);
 
-                Py("damage(P(1), P(3))");
-                Assert.True(Seat(1).GetComponent<Animation>().IsPlaying("Hurt"));
-                Assert.Contains(Seat(1).SEQueue.Players, p => p.isPlaying && p.clip.name == "thb-cv-damage");
-            }, "thb-cv-card_attack", "thb-cv-damage");
+            Py("damage(P(1), P(3))");
+            Assert.True(Seat(1).GetComponent<Animation>().IsPlaying("Hurt"));
+            Assert.Contains(Seat(1).SEQueue.Players, p => p.isPlaying && p.clip.name == "thb-cv-damage");
             Assert.Contains("[b][ff0000]>> [-][/b][208020]【魂魄妖梦】[-]受到了[ff0000]1[-]点伤害。", game);
 
             Py("effect('Say', ui_meta=Obj(effect_string=lambda a: ['one', 'two']))", "turn(P(4))", "fatetell(P(3))", "roll(P(1))");

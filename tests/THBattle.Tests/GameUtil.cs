@@ -1,6 +1,4 @@
 // Shared helpers of the game room tests: a started, live game and short ways to its parts.
-using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using THBattle.Scene.Game;
@@ -62,16 +60,5 @@ namespace THBattle.Tests
         }
 
         public static string Faces(CardArea a) { return string.Join(", ", a.Sprites.Select(Face)); }
-
-        // Runs a with a resources folder holding the named voice clips (THB/Voice/NAME).
-        public static void WithVoices(Action a, params string[] names)
-        {
-            var dir = Path.Combine(HostFixture.DataPath, "res");
-            Directory.CreateDirectory(Path.Combine(dir, "THB", "Voice"));
-            foreach (var n in names)
-                File.WriteAllBytes(Path.Combine(dir, "THB", "Voice", n + ".wav"), new byte[4]);
-            Resources.Root = dir;
-            try { a(); } finally { Resources.Root = null; }
-        }
     }
 }

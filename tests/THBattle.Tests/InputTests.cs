@@ -27,7 +27,10 @@ namespace THBattle.Tests
             Assert.Equal("请选择弹幕的目标", h.Prompt.text);
             Assert.True(Seat(1).Selector.activeSelf);
             Assert.False(Seat(0).Selector.activeSelf);
+            Click("Seats/2/CharacterCard/Selector");
+            Assert.True(Enabled("Confirm"));
             Click("Seats/1/CharacterCard/Selector");
+            Assert.True(Enabled("Confirm"));
             Assert.Equal("对|c208020ff【魂魄妖梦】|r使用弹幕", h.Prompt.text);
             Assert.Equal(Sent("set_result", "ActionStageAction", "[[], [<AttackCard SA>], [<Youmu " + PyOut("P(3).account.username") + ">], {}]"), ClickLog("Operation/Buttons/Confirm"));
             Frames(2);
@@ -162,12 +165,9 @@ namespace THBattle.Tests
         public void J31_Dialog_PortraitNameTextVoice_ClickFinishes()
         {
             Live();
-            UIGalgameDialog h = null;
-            WithVoices(() => {
-                Py("i = ask('GalgameDialog', dialog=u'|B你好|r，世界', voice='hello')");
-                h = In<UIGalgameDialog>("Input/Dialog");
-                Assert.True(h.Voice.isPlaying);
-            }, "hello");
+            Py("i = ask('GalgameDialog', dialog=u'|B你好|r，世界', voice='thb-cv-card_heal')");
+            var h = In<UIGalgameDialog>("Input/Dialog");
+            Assert.True(h.Voice.isPlaying);
             Assert.Equal("thb-portrait-sakuya", h.Avatar.spriteName);
             Assert.Equal("十六夜咲夜", h.Name.text);
             Assert.Equal("[000000][b]你好[/b]，世界[-]", h.Dialog.text);

@@ -82,6 +82,11 @@ namespace THBattle.Tests
             Assert.Equal("J6 title", Text("Lobby/UI/Account/Title"));
             Assert.Contains("[web] GET http://avatar.example/avatars/4242.png -> 200", log);
             Assert.NotNull(Find("Lobby/UI/Account/Avatar").GetComponent<UITexture>().mainTexture);
+
+            Room("Duel");
+            Do("click DuelRoom/UI/Room/Exit");
+            Frames(3);
+            Assert.Equal("tester", Text("Lobby/UI/Account/Name"));
         }
 
         [Fact]

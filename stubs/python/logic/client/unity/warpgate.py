@@ -110,6 +110,12 @@ def _lobby_changed():
         emit_system_event('current_games', [rooms[i].info() for i in sorted(rooms)])
 
 
+def _lobby_info():
+    # what a lobby server sends whenever I enter the lobby
+    emit_system_event('your_account', me.__data__())
+    emit_system_event('current_games', [rooms[i].info() for i in sorted(rooms)])
+
+
 def _changed(r):
     if me and (me.userid in r.seats or me.userid in r.obs):
         emit_system_event('player_change', r.players())
@@ -164,14 +170,13 @@ class Executive(object):
         global me
         me = _user(username)
         states[me.userid] = 'lobby'
-        emit_system_event('your_account', me.__data__())
-        _lobby_changed()
+        _lobby_info()
 
     def get_account_data(self):
         return me.__data__() if me else None
 
     def get_lobbyinfo(self):
-        emit_system_event('current_games', [rooms[i].info() for i in sorted(rooms)])
+        _lobby_info()
 
     def _enter(self, r, st='inroomwait'):
         old = _my_room()
@@ -209,7 +214,7 @@ class Executive(object):
         r.leave(me.userid)
         watching = None
         emit_system_event(ev, r.game)
-        _lobby_changed()
+        _lobby_info()
 
     def get_ready(self):
         r = _my_room()
@@ -278,7 +283,7 @@ class Executive(object):
         if not permit:
             return
         if r and not r.started and None in r.seats:
-            self.exit_game()  # a server takes me out of the room I'm in first
+            Executive.exit_game(self)  # a server takes me out of the room I'm in first (unlogged: not a client command)
             self._enter(r)
         else:
             emit_system_event('lobby_error', 'cant_join_game')
@@ -414,7 +419,7 @@ def kick_me():
     r.banned.add(me.userid)
     r.leave(me.userid)
     emit_system_event('game_left', r.game)
-    _lobby_changed()
+    _lobby_info()
 
 
 def system(name, arg=None):
@@ -491,8 +496,13 @@ def drop():
 
 
 def crash():
-    """crash(): game_crashed for the current game."""
-    emit_system_event('game_crashed', current_game())
+    """crash(): game_crashed for the current game; the server takes me out of it, back to the lobby."""
+    global watching
+    r = _my_room()
+    emit_system_event('game_crashed', r.game)
+    r.leave(me.userid)
+    watching = None
+    _lobby_info()
 
 
 def finish_game(winners=()):

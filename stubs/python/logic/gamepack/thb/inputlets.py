@@ -9,10 +9,10 @@ def _disp(ilet, skills, cards, params, players):
     g, me = ilet.trans.game, ilet.actor
     skills, cards, players, params = list(skills), list(cards), list(players), dict(params or {})
     off = [p for p in g.players if p.dead or p is me]
+    players = [p for p in players if p not in off][-1:]
 
     def res(ok, prompt, sel=False):
-        return Obj(valid=ok, prompt=prompt, pl_selecting=sel, pl_disabled=off,
-                   pl_selected=[p for p in players if p not in off][-1:])
+        return Obj(valid=ok, prompt=prompt, pl_selecting=sel, pl_disabled=off, pl_selected=players)
 
     want = ilet.card_cls and classes[ilet.card_cls]
     if skills:
