@@ -145,10 +145,10 @@ namespace THBattle.Scene.Game {
                 "这是不正常的状态，你可以报告bug。\n" +
                 "游戏ID：" + ev.Arg["gameid"].Repr();
                 // The player must acknowledge the crash before the scene switches back to the
-                // lobby.
+                // lobby; corking now keeps the lobby's events, sent meanwhile, for it.
+                Accio.WarpGate.Cork();
                 Accio.MessageBox.Show(bug_msg, "OK", (result) =>
                 {
-                Accio.WarpGate.Cork();
                 Application.LoadLevel("Lobby");
                 });
                 break;

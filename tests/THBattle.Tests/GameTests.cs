@@ -45,6 +45,8 @@ namespace THBattle.Tests
             Do("click IdentityRoom/MessageBox/Buttons/OK/OK");
             Frames(2);
             Assert.Equal("Lobby", Lvl);
+            Assert.Equal("tester", Text("Lobby/UI/Account/Name"));
+            Assert.NotEmpty(All<THBattle.Scene.Lobby.GameListItem>());
 
             Live();
             Py("kick_me()");
