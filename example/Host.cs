@@ -13,7 +13,10 @@ namespace Example
 {
     public static class Host
     {
-        public static bool Quit;
+        static bool _quit;
+
+        // `quit`, or Application.Quit() from the program: the engine would stop running frames then.
+        public static bool Quit { get { return _quit || EngineHost.QuitRequested; } }
 
         public const string Help =
 @"commands:
@@ -21,7 +24,8 @@ namespace Example
   click PATH            send OnClick to the object, then run a frame
   input PATH TEXT       set the UIInput's value
   call PATH METHOD [ARG...]  call a method of a component of the object (ARG: number, true/false,
-                        text, or a PATH for an object/component parameter), then run a frame
+                        text, r,g,b[,a] for a colour, or a PATH for an object/component parameter),
+                        then run a frame
   drag PATH X [TO]      drag the object to local x (under TO when given), drop it, run a frame
   resize W H            set the screen (UIRoot) size, fire UICamera.onScreenResize, run a frame
   py LINE               run a Python line in client.unity.warpgate's namespace
@@ -43,7 +47,8 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
             try {
                 switch (cmd) {
                 case "frames":
-                    EngineHost.Frames(rest.Length == 0 ? 1 : int.Parse(rest));
+                    for (int i = rest.Length == 0 ? 1 : int.Parse(rest); i > 0 && !Quit; i--)
+                        EngineHost.Frame();
                     return "";
                 case "click":
                     return Click(Find(rest));
@@ -72,7 +77,7 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
                 case "dump":
                     return Dump(rest);
                 case "quit":
-                    Quit = true;
+                    _quit = true;
                     return "";
                 case "help":
                     return Help;
@@ -146,7 +151,8 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
             var go = Find(a[0]);
             const BindingFlags f = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             foreach (var c in go.GetComponents<Component>()) {
-                var m = c.GetType().GetMethods(f).FirstOrDefault(x => x.Name == a[1] && x.GetParameters().Length >= a.Length - 2);
+                var m = c.GetType().GetMethods(f).Where(x => x.Name == a[1] && x.GetParameters().Length >= a.Length - 2)
+                    .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
                 if (m == null)
                     continue;
                 var ps = m.GetParameters();
@@ -168,6 +174,10 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
                 return Find(s).GetComponent(t);
             if (t == typeof(string) || t == typeof(object))
                 return s;
+            if (t == typeof(Color)) {
+                var c = s.Split(',').Select(x => float.Parse(x, Inv)).ToArray();
+                return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1);
+            }
             return Convert.ChangeType(s, t, Inv);
         }
 
@@ -250,6 +260,8 @@ NAME#K picks the K-th (from 0) active child of that name, #K the K-th child.";
             var sprite = go.GetComponent<UISprite>();
             if (sprite != null)
                 sb.Append(" sprite=").Append(sprite.spriteName ?? "-");
+            if (sprite != null && sprite.color != Color.white)
+                sb.Append(" color=").Append(string.Join(",", new[] { sprite.color.r, sprite.color.g, sprite.color.b, sprite.color.a }.Select(x => x.ToString("0.##", Inv))));
             var tex = go.GetComponent<UITexture>();
             if (tex != null)
                 sb.Append(" texture=").Append(tex.mainTexture != null ? "yes" : "none");

@@ -41,6 +41,12 @@ namespace Example
 
             Clicks<ClickToInstantiate>(ui, "CreateGame").Prefab = CreateGamePrefab();
 
+            // One row of the online users list, as its prefab instance stands in the scene.
+            var row = Widget(ui, "OnlineUserItem", 200, 24).gameObject;
+            var user = row.AddComponent<OnlineUserItem>();
+            user.Background = Sprite(row, "Background", "online-user-bg");
+            user.Label = Label(row, "Label");
+
             // The news panel is left open as a designer would; SetActiveWhenPlaying hides it at start.
             var news = Widget(ui, "NewsPanel", 600, 400).gameObject;
             Label(news, "Text", "欢迎来到示例大厅");
@@ -140,7 +146,9 @@ namespace Example
                 return _selector;
             var p = Prefab("GameModeSelector");
             Sized(p.AddComponent<UISprite>(), 80, 80);
-            p.AddComponent<UIToggle>().group = 102;
+            var toggle = p.AddComponent<UIToggle>();
+            toggle.group = 102;
+            toggle.startsActive = true;
             p.AddComponent<GameModeSelector>();
             return _selector = p;
         }

@@ -1,4 +1,4 @@
-// Tests of J4-J10: games list, create game, account, lobby logic, observe, invite, disconnect.
+// Tests of J4-J10 and J36: games list, create game, account, lobby logic, observe, invite, disconnect, online user row.
 using System.Linq;
 using THBattle.Scene.Common;
 using THBattle.Scene.Lobby;
@@ -60,6 +60,7 @@ namespace THBattle.Tests
             Assert.Equal("tester的游戏", d.RoomNameInput.value);
             var selectors = d.GetComponentsInChildren<GameModeSelector>();
             Assert.Equal("Identity Faith Duel", string.Join(" ", selectors.Select(s => s.Game.ClassName)));
+            Assert.Equal("Identity", selectors.Single(s => s.GetComponent<UIToggle>().value).Game.ClassName);
             Assert.Equal("thb-modelogo-faith", selectors[1].GetComponent<UISprite>().spriteName);
             Click(selectors[1]);
             Do("input Lobby/UI/CreateGameDialog/RoomName J5 room");
@@ -179,6 +180,20 @@ namespace THBattle.Tests
             Assert.Empty(Boxes());
             Frames(3);
             Assert.Equal("Lobby", Application.loadedLevelName);
+        }
+
+        [Fact]
+        public void J36_OnlineUserRowFilledColouredStretched_Recoloured()
+        {
+            Lobby();
+            var row = Find("Lobby/UI/OnlineUserItem").GetComponent<OnlineUserItem>();
+            Do("call Lobby/UI/OnlineUserItem Set Lobby/UI/Frame 7 alice 1,0.5,0");
+            Assert.Equal(7, row.UserId);
+            Assert.Equal("alice", row.Label.text);
+            Assert.Equal(new Color(1, 0.5f, 0), row.Background.color);
+            Assert.Equal(1136, row.GetComponent<UIWidget>().width);
+            Do("call Lobby/UI/OnlineUserItem Set 0,0,1,0.5");
+            Assert.Equal(new Color(0, 0, 1, 0.5f), row.Background.color);
         }
     }
 }
