@@ -61,7 +61,7 @@ except:
             // after.
             GameObject holder = new GameObject();
             holder.AddComponent<AudioSource>().PlayOneShot(SentAudio);
-            holder.AddComponent<MonoBehaviour>().StartCoroutine(Utils.DestroyAfter(holder, 1));
+            Destroy(holder, 1);
             NGUITools.Destroy(gameObject);
         }
     }

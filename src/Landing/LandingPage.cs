@@ -60,7 +60,8 @@ namespace THBattle.Scene.Landing
                     StatusLabel.text = string.Format("正在下载（{0:P}）", www.progress);
                     yield return new WaitForSeconds(0.1f);
                 }
-                File.WriteAllBytes(path, www.bytes);
+                if (string.IsNullOrEmpty(www.error))
+                    File.WriteAllBytes(path, www.bytes);
             }
             cb(path);
         }

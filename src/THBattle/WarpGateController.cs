@@ -172,14 +172,15 @@ namespace THBattle
             PyDict globalDict = module.GetDict();
             try
             {
-                // If init fails the client cannot work, so the interpreter is shut down and the
-                // application quits.
-                PythonEngine.RunString("Warpgate.init()", PythonEngine.CompileFlags.EvalInput, globalDict, globalDict);
+                // If init fails the client cannot work, so the interpreter is shut down, this
+                // controller is disabled and the application quits.
+                PythonEngine.RunString("Warpgate.init()", PythonEngine.CompileFlags.EvalInput, globalDict, globalDict).Dispose();
             }
             catch (PythonException ex)
             {
                 Debug.LogError(ex);
                 PythonEngine.Shutdown();
+                enabled = false;
                 Application.Quit();
                 return;
             }
@@ -404,7 +405,8 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                return _pyWrapExecutive.InvokeMethod("connect_server", new PyObject[] { new PyString(host), new PyInt(port) }).As<string>();
+                using (var ret = _pyWrapExecutive.InvokeMethod("connect_server", new PyObject[] { new PyString(host), new PyInt(port) }))
+                    return ret.As<string>();
             }
         }
 

@@ -148,6 +148,7 @@ namespace UnityEngine
         internal static Component Add(GameObject go, Type t)
         {
             if (go._dead) return null;
+            if (t == typeof(MonoBehaviour)) { Debug.LogError("AddComponent asking for invalid type MonoBehaviour"); return null; }
             foreach (RequireComponent rc in t.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                 {

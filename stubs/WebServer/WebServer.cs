@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 public static class WebServer
 {
     public static bool Offline; // or env WEBSTUB_OFFLINE=1: the connectivity check answers 503
+    public static bool ZipsMissing; // the update zips answer 404
     static TcpListener _listener;
     static byte[] _interpreter, _logic;
     static readonly byte[] Png = Convert.FromBase64String(
@@ -104,7 +105,7 @@ public static class WebServer
                 data = Encoding.UTF8.GetBytes("http://updates.example/zips/" + key.Substring(29) + ".zip");
             else if (key.StartsWith("updates.example/zips/") && key.EndsWith(".zip"))
             {
-                data = key == "updates.example/zips/python27.zip" ? _interpreter : _logic;
+                data = ZipsMissing ? null : key == "updates.example/zips/python27.zip" ? _interpreter : _logic;
                 type = "application/zip";
             }
             else if (key == "reports.example/interconnect/bugreport")

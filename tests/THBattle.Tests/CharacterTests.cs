@@ -1,5 +1,6 @@
 // Tests of J18-J20: character card, identity button, tooltips and the shown-cards panel.
 using System.Linq;
+using THBattle.Scene.Common.Helpers;
 using THBattle.Scene.Game.Card;
 using THBattle.Scene.Game.Character;
 using Xunit;
@@ -121,6 +122,10 @@ namespace THBattle.Tests
             var rows = R("ShownCardsPanel").GetComponentsInChildren<THBattle.Scene.Game.InputHandler.CardRow>();
             Assert.Equal(new[] { "装备区", "明牌区" }, rows.Select(r => r.Label.text));
             Assert.Equal(new[] { "thb-card-hakkero", "thb-card-graze" }, rows.Select(r => r.CardArea.Sprites.Single().GetComponent<UISprite>().spriteName));
+            var gone = new UnityEngine.GameObject("j20");
+            UnityEngine.Object.Destroy(gone);
+            Frames(1);
+            R("ShownCardsPanel").GetComponent<ClickToDestroy>().Target = gone;
             Click("ShownCardsPanel");
             Assert.Empty(R("").GetComponentsInChildren<ShownCardsPanel>());
         }

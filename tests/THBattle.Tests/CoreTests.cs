@@ -104,6 +104,30 @@ namespace THBattle.Tests
         }
 
         [Fact]
+        public void J3_FailedDownloadIsNotKept()
+        {
+            var version = GameVersion.VersionString;
+            var logic = WarpGateController.LogicZipPath;
+            WebServer.ZipsMissing = true;
+            try {
+                GameVersion.VersionString = "j3-missing";
+                Application.LoadLevel("Landing");
+                var path = Path.Combine(HostFixture.DataPath, "j3-missing.zip");
+                for (int i = 0; i < 100 && WarpGateController.LogicZipPath != path; i++)
+                    Frames(1);
+                Assert.Equal(path, WarpGateController.LogicZipPath);
+                Assert.False(File.Exists(path));
+            } finally {
+                // Landing goes no further: the gate it would start is already open.
+                Application.LoadLevel("Lobby");
+                WebServer.ZipsMissing = false;
+                GameVersion.VersionString = version;
+                WarpGateController.LogicZipPath = logic;
+                Lobby();
+            }
+        }
+
+        [Fact]
         public void J3_BadConnectivityShownAndNothingLoads()
         {
             WebServer.Offline = true;

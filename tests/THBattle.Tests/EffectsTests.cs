@@ -187,6 +187,12 @@ namespace THBattle.Tests
             Frames(1);
             Assert.Equal(8, m.Grid.transform.childCount);
             Click("Input/ParamsUIPanel/MorphingCardSelection/Grid/MorphCard#0");
+            Click("Operation/Hand/Card#1");
+            Frames(1);
+            Assert.Null(Object.FindObjectOfType<THBattle.Scene.Game.GameUI>().GetActionParams()["mamizou_morphing"]);
+            Click("Operation/Hand/Card#1");
+            Frames(1);
+            Click("Input/ParamsUIPanel/MorphingCardSelection/Grid/MorphCard#0");
             Click("Seats/1/CharacterCard/Selector");
             Assert.True(Enabled("Confirm"));
             Assert.Equal(Sent("set_result", "ActionStageAction", "[[<Morphing>], [<AttackCard SA>, <GrazeCard HA>], [<Youmu " + PyOut("P(3).account.username") + ">], {'mamizou_morphing': 'AttackCard'}]"), ClickLog("Operation/Buttons/Confirm"));

@@ -9,7 +9,7 @@ namespace THBattle.Scene.Common.Helpers
         public void OnClick()
         {
             // With no Target set, this object destroys itself.
-            GameObject o = Target ?? gameObject;
+            GameObject o = Target != null ? Target : gameObject;
             NGUITools.Destroy(o);
         }
     }

@@ -62,6 +62,7 @@ namespace THBattle.Scene.Game.InputHandler
                         Debug.LogError("WTF?! InputTransaction reentrancy!");
                         inputInst.GetComponent<UserInputHandler>().Cleanup();
                         NGUITools.Destroy(inputInst);
+                        _inputMapping.Remove(trans.Raw.Handle);
                     }
 
                     UiMeta.PrefabItem prefabModel = Meta.InputHandlerUIs.FirstOrDefault(i => i.Name == trans.Name);

@@ -29,6 +29,8 @@ namespace THBattle.Scene.Game.InputHandler {
             if (_lastSelection != null && sel.SequenceEqual(_lastSelection)) {
                 return;
             }
+            // A changed selection drops the pick made in the old grid.
+            if (_lastSelection != null) GameUi.SetActionParam("mamizou_morphing", null);
             foreach(var i in Grid.transform.Cast<Transform>().ToArray()) {
                 NGUITools.Destroy(i.gameObject);
             }

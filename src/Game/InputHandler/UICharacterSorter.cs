@@ -19,15 +19,14 @@ namespace THBattle.Scene.Game.InputHandler
         /// </summary>
         public void Confirm() {
             SorterGirlSelector[] sgs = Sorter.GetComponentsInChildren<SorterGirlSelector>();
-            // The int cast truncates, so portraits less than one unit apart compare equal.
-            System.Array.Sort(sgs, (a, b) => (int)(a.transform.localPosition.x - b.transform.localPosition.x));
+            System.Array.Sort(sgs, (a, b) => a.transform.localPosition.x.CompareTo(b.transform.localPosition.x));
             var step2 = sgs.Select(i => i.Index).ToArray();
 
             using (Accio.WarpGate.WithGIL()) {
                 _ilet.Raw.InvokeMethod("set_result", PyObject.From(step2));
+                // Result is set before Finish so the game reads the chosen order.
+                _ilet.Finish();
             }
-            // Result is set before Finish so the game reads the chosen order.
-            _ilet.Finish();
             GameInput.EndTransaction(Trans);
         }
 

@@ -101,7 +101,9 @@ choices = [(
             CountDown.gameObject.SetActive(true);
             CountDown.StartCountDown(_ilet.Timeout, () => {
                 if (_ilet != null) {
-                    _ilet.Finish();
+                    using (Accio.WarpGate.WithGIL()) {
+                        _ilet.Finish();
+                    }
                 }
                 EndSelection();
             });

@@ -36,7 +36,9 @@ namespace THBattle.Scene.Game.InputHandler {
             CountDown.gameObject.SetActive(true);
             CountDown.StartCountDown(_ilet.Timeout, () => {
                 if (_ilet != null) {
-                    _ilet.Finish();
+                    using (Accio.WarpGate.WithGIL()) {
+                        _ilet.Finish();
+                    }
                 }
                 EndSelection();
             });

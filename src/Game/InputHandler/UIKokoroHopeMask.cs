@@ -47,6 +47,7 @@ namespace THBattle.Scene.Game.InputHandler
             _ilet = ilet;
             // Cancel ends the input without calling set_result.
             GameUi.CommonButtons.Connect(Confirm, Cancel);
+            SetConfirmValid();
             using (Accio.WarpGate.WithGIL())
             {
                 var cards = ilet.Raw._("cards");
@@ -86,7 +87,7 @@ namespace THBattle.Scene.Game.InputHandler
             using (Accio.WarpGate.WithGIL())
             {
                 // sort by drag order
-                Comparison<CardSprite> comparer = (a, b) => (int)(a.transform.localPosition.x - b.transform.localPosition.x);
+                Comparison<CardSprite> comparer = (a, b) => a.transform.localPosition.x.CompareTo(b.transform.localPosition.x);
                 var deckTop = DeckTop.GetComponentsInChildren<CardSprite>();
                 Array.Sort(deckTop, comparer);
                 var whatYouGot = WhatYouGot.GetComponentsInChildren<CardSprite>();

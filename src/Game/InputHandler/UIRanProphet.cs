@@ -68,7 +68,7 @@ namespace THBattle.Scene.Game.InputHandler
             using (Accio.WarpGate.WithGIL())
             {
                 // sort by drag order
-                Comparison<CardSprite> comparer = (a, b) => (int)(a.transform.localPosition.x - b.transform.localPosition.x);
+                Comparison<CardSprite> comparer = (a, b) => a.transform.localPosition.x.CompareTo(b.transform.localPosition.x);
                 var deckTop = DeckTop.GetComponentsInChildren<CardSprite>();
                 Array.Sort(deckTop, comparer);
                 var deckBottom = DeckBottom.GetComponentsInChildren<CardSprite>();

@@ -42,10 +42,10 @@ namespace THBattle.Scene.Game.OperationZone
         {
             using (Accio.WarpGate.WithGIL()) {
                 var skills = PyList.AsList(g.attr("me").attr("skills", new PyList())).Select(s => new CardProxy(s)).ToArray();
-                if (skills.Length == 0) return;
                 _selected.Clear();
                 var allChildren = Active.transform.Cast<Transform>().Concat(Passive.transform.Cast<Transform>()).ToArray();
                 foreach (var i in allChildren) NGUITools.Destroy(i.gameObject);
+                if (skills.Length == 0) return;
                 var passives = skills.Where(s => s.SkillCategory.Contains("passive")).ToArray();
                 var activeWidgets = new List<UIRect>();
                 var passiveWidgets = new List<UIRect>();
