@@ -511,8 +511,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("kick_user", new PyInt(uid));
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("kick_user", new PyInt(uid)).Dispose();
             }
         }
 
@@ -520,8 +519,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("observe_grant", new PyInt(uid), permit ? PyConstants.True : PyConstants.False);
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("observe_grant", new PyInt(uid), permit ? PyConstants.True : PyConstants.False).Dispose();
             }
         }
 
@@ -529,8 +527,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("observe_user", new PyInt(uid));
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("observe_user", new PyInt(uid)).Dispose();
             }
         }
 
@@ -538,8 +535,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("query_gameinfo", new PyInt(gameid));
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("query_gameinfo", new PyInt(gameid)).Dispose();
             }
         }
 
@@ -547,8 +543,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("quick_start_game");
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("quick_start_game").Dispose();
             }
         }
 
@@ -556,8 +551,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("set_game_param", new PyString(k), PyObject.From(v));
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("set_game_param", new PyString(k), PyObject.From(v)).Dispose();
             }
         }
 
@@ -565,8 +559,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("speaker", new PyString(text));
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("speaker", new PyString(text)).Dispose();
             }
         }
 
@@ -574,8 +567,7 @@ namespace THBattle
         {
             using (WithGIL())
             {
-                PyObject ev = _pyWrapExecutive.InvokeMethod("ignite", game);
-                ev.Dispose();
+                _pyWrapExecutive.InvokeMethod("ignite", game).Dispose();
             }
         }
 
