@@ -374,9 +374,8 @@ namespace THBattle.Scene.Game
 
         void FatetellEffects(PyObject g, PyObject arg)
         {
-            var cards = arg;
             var f = PythonEngine.ImportModule("gamepack.thb.actions")._("Fatetell")
-                      ._("ui_meta").InvokeMethod("fatetell_prompt_string", cards);
+                      ._("ui_meta").InvokeMethod("fatetell_prompt_string", arg);
             var danmaku_str = f.As<string>();
             Danmaku.AddThbCodeDanmaku(danmaku_str, "game");
         }
@@ -578,7 +577,6 @@ namespace THBattle.Scene.Game
                             stack.Push(DroppedArea);
                             break;
                         }
-                    // 14-23
                     case MigrateOpcode.AreaPort0:
                     case MigrateOpcode.AreaPort1:
                     case MigrateOpcode.AreaPort2:
@@ -590,10 +588,10 @@ namespace THBattle.Scene.Game
                     case MigrateOpcode.AreaPort8:
                     case MigrateOpcode.AreaPort9:
                         {
-                            // The AreaPort opcodes start at value 14. For example, AreaPort3 is
-                            // 17, and 17 - 14 gives player index 3 in the game's player list. The
-                            // enum order must therefore stay fixed.
-                            var playerno = (int)(MigrateOpcode)(int)obj - 14;
+                            // The AreaPort opcodes are consecutive, so AreaPort3 - AreaPort0 gives
+                            // player index 3 in the game's player list. The enum order must
+                            // therefore stay fixed.
+                            var playerno = (int)obj - (int)MigrateOpcode.AreaPort0;
                             var player = new CharacterProxy(g._("players")[playerno]);
                             stack.Push(GameUi.FindCharacterCard(player).PortraitCardArea);
                             break;
