@@ -40,22 +40,22 @@ namespace THBattle.Scene.Game.Card
         {
             // Step between cards: full cell width if all fit, otherwise squeezed so the last card
             // ends at the area edge.
-            float cc;
+            float step;
             var area_size = GetComponent<UIWidget>().localSize.x;
             var sprites = Sprites;
             // With 0 or 1 sprite the first branch is taken when the area is at least that wide.
-            if (sprites.Length * CellWidth <= area_size) cc = CellWidth;
+            if (sprites.Length * CellWidth <= area_size) step = CellWidth;
             else if (sprites.Length < OverflowSize)
-                cc = (area_size - CellWidth) / (sprites.Length - 1);
+                step = (area_size - CellWidth) / (sprites.Length - 1);
             else
-                cc = (area_size - CellWidth) / (OverflowSize - 1);
+                step = (area_size - CellWidth) / (OverflowSize - 1);
 
             // Example: step 40 with 5 cards shifts all cards left by 100.
-            var center_offset = Center ? cc * sprites.Length / 2f : 0;
+            var center_offset = Center ? step * sprites.Length / 2f : 0;
 
             for (int i = 0; i < sprites.Length; ++i) {
                 // Each card is placed 5 units further back in z so later cards sort in front.
-                var dest = new Vector3(cc * i - center_offset, 0,
+                var dest = new Vector3(step * i - center_offset, 0,
                                        -5 * i);
                 dest += sprites[i].LocationShift;
                 var tween = TweenPosition.Begin(sprites[i].gameObject, TweenDuration, dest);
@@ -84,21 +84,19 @@ namespace THBattle.Scene.Game.Card
         {
             var sprites = Sprites.ToArray();
             foreach (var sprite in sprites) {
-                var s = sprite;
                 sprite.UpdateCardInfo();
-                if (cards.FirstOrDefault(i => i.SyncId == s.Card.SyncId) == null)
-                    NGUITools.Destroy(s.gameObject);
+                if (cards.FirstOrDefault(i => i.SyncId == sprite.Card.SyncId) == null)
+                    NGUITools.Destroy(sprite.gameObject);
             }
 
             // Re-read because NGUITools.Destroy may not remove the children immediately.
             sprites = Sprites.ToArray();
             foreach (var card in cards) {
-                var c = card;
-                if (sprites.FirstOrDefault(i => i.Card.SyncId == c.SyncId) != null)
+                if (sprites.FirstOrDefault(i => i.Card.SyncId == card.SyncId) != null)
                     continue;
                 var go = NGUITools.AddChild(gameObject, SpritePrefab);
                 var sprite = go.GetComponent<CardSprite>();
-                sprite.Card = c;
+                sprite.Card = card;
             }
 
             // Triggers a reposition on the next Update.

@@ -21,8 +21,7 @@ namespace THBattle.Scene.Game.OperationZone
         void OnCardClick(CardSprite cs)
         {
             // Clicking flips the selection and passes the click up to the parent.
-            var rsel = !cs.Selected;
-            SetSelected(cs, rsel);
+            SetSelected(cs, !cs.Selected);
             GetComponent<CardArea>().Reposition();
             GameUIEventSink.Propagate(transform.parent, "OnCardClick", cs);
         }
@@ -78,7 +77,7 @@ namespace THBattle.Scene.Game.OperationZone
             {
                 var shownCardHandles = (from c in shownCards select c.Raw.Handle).ToArray();
                 var equipHandles = (from c in equips select c.Raw.Handle).ToArray();
-                foreach (var cs in from i in _cardArea.Sprites select i.GetComponent<CardSprite>())
+                foreach (var cs in _cardArea.Sprites)
                 {
                     var h = cs.Card.Raw.Handle;
                     // Matching uses the raw Python handles, so a card counts as shown or equipment
