@@ -23,7 +23,7 @@ namespace THBattle.Scene.Game.InputHandler
         public void StartCountDown(int seconds) 
         {
             Seconds = seconds;
-            StartCountDown((Action)null);
+            StartCountDown(null);
         }
 
         public void StartCountDown(int seconds, Action callback)

@@ -20,10 +20,10 @@ namespace THBattle.Scene.Game.InputHandler
         public void Confirm() {
             SorterGirlSelector[] sgs = Sorter.GetComponentsInChildren<SorterGirlSelector>();
             System.Array.Sort(sgs, (a, b) => a.transform.localPosition.x.CompareTo(b.transform.localPosition.x));
-            var step2 = sgs.Select(i => i.Index).ToArray();
+            var order = sgs.Select(i => i.Index).ToArray();
 
             using (Accio.WarpGate.WithGIL()) {
-                _ilet.Raw.InvokeMethod("set_result", PyObject.From(step2));
+                _ilet.Raw.InvokeMethod("set_result", PyObject.From(order));
                 // Result is set before Finish so the game reads the chosen order.
                 _ilet.Finish();
             }
@@ -69,7 +69,7 @@ namespace THBattle.Scene.Game.InputHandler
                 initvar["ilet"] = ilet.Raw;
 
                 // limit here marks the local player's column, used to offset the dark overlay.
-                int me_postion = ilet.Raw["limit"].As<int>();
+                int me_position = ilet.Raw["limit"].As<int>();
 
                 try {
                     PythonEngine.RunString(@"from game.autoenv import Game
@@ -87,7 +87,7 @@ classes = [
                     return;
                 }
 
-                var classes = initvar["classes"].Select(i => i).ToArray();
+                var classes = initvar["classes"].ToArray();
 
                 {
                     var widget = GetComponent<UIWidget>();
@@ -98,7 +98,7 @@ classes = [
                     widget.width = classes.Length * (int)grid.cellWidth;
                     widget.height = (int)grid.cellHeight;
 
-                    Dark.GetComponent<UIWidget>().leftAnchor.Set(0, me_postion * grid.cellWidth);
+                    Dark.GetComponent<UIWidget>().leftAnchor.Set(0, me_position * grid.cellWidth);
 
                 }
                 for (int i = 0; i < classes.Length; ++i) {

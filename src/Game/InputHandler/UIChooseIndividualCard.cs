@@ -8,7 +8,6 @@ namespace THBattle.Scene.Game.InputHandler {
         public CardArea CardArea;
         public TimeoutCountDown CountDown;
         private Inputlet _ilet;
-        public UIChooseIndividualCard() {}
 
         /// <summary>
         /// Finishes without calling set_card, which amounts to choosing nothing.

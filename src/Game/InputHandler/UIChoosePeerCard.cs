@@ -10,9 +10,6 @@ namespace THBattle.Scene.Game.InputHandler {
         public TimeoutCountDown CountDown;
         private Inputlet _ilet;
 
-        public UIChoosePeerCard() {
-        }
-
         public void Cancel() {
             using (Accio.WarpGate.WithGIL()) {
                 _ilet.Finish();
@@ -33,10 +30,7 @@ namespace THBattle.Scene.Game.InputHandler {
                     GameInput.EndTransaction(Trans);
                 }
             });
-            // The GIL is taken by hand here, and the finally below releases it even on the early
-            // return.
-            WarpGateController.GilState gilState = Accio.WarpGate.WithGIL();
-            try {
+            using (Accio.WarpGate.WithGIL()) {
                 PyDict scope = new PyDict();
                 scope["ilet"] = ilet.Raw;
                 try {
@@ -58,9 +52,6 @@ lists = [i for i in lists if i[1]]", PythonEngine.CompileFlags.FileInput, scope,
                         }
                     ).ToArray();
                 Rows.Set(rows);
-            } finally {
-                if (gilState != null)
-                    gilState.Dispose();
             }
         }
 

@@ -10,9 +10,6 @@ namespace THBattle.Scene.Game.InputHandler {
         public AudioSource Voice;
         private Inputlet _ilet;
 
-        public UIGalgameDialog() {
-        }
-
         /// <summary>
         /// The click ends the dialog only while an input is pending. This dialog has no timer.
         /// </summary>
