@@ -21,10 +21,9 @@ namespace THBattle.Scene.Common
             // The argument list is read from index 1: 1 is the inviter tag, 2 the game id, 3 the
             // mode name.
             case "invite_request": {
-                var evv = ev.Arg;
-                var tag = evv[1].As<String>();
-                var gid = evv[2].As<int>();
-                var mode = evv[3].As<String>();
+                var tag = ev.Arg[1].As<String>();
+                var gid = ev.Arg[2].As<int>();
+                var mode = ev.Arg[3].As<String>();
                 // The Python module call must hold the GIL; the display name replaces the raw mode
                 // name.
                 using (Accio.WarpGate.WithGIL()) {

@@ -26,29 +26,29 @@ namespace THBattle.Scene.Game.Character
             {
                 Discrete.gameObject.SetActive(true);
                 Numbered.SetActive(false);
-                var s = Discrete.GetComponentsInChildren<UISprite>(true);
+                var sprites = Discrete.GetComponentsInChildren<UISprite>(true);
                 // Sprites beyond MaxLife are hidden; those below current life are solid red and
                 // the rest half-transparent white, so 2 of 4 gives two red and two faded.
-                for (var i = 0; i < s.Length; ++i)
+                for (var i = 0; i < sprites.Length; ++i)
                 {
                     if (i < life.MaxLife)
                     {
-                        var j = s[i];
-                        j.gameObject.SetActive(true);
+                        var sprite = sprites[i];
+                        sprite.gameObject.SetActive(true);
                         if (i < life.Life)
                         {
-                            j.spriteName = "taichi-red";
-                            j.color = new Color(1f, 1f, 1f, 1f);
+                            sprite.spriteName = "taichi-red";
+                            sprite.color = new Color(1f, 1f, 1f, 1f);
                         }
                         else
                         {
-                            j.spriteName = "taichi-white";
-                            j.color = new Color(1f, 1f, 1f, 0.5f);
+                            sprite.spriteName = "taichi-white";
+                            sprite.color = new Color(1f, 1f, 1f, 0.5f);
                         }
                     }
                     else
                     {
-                        s[i].gameObject.SetActive(false);
+                        sprites[i].gameObject.SetActive(false);
                     }
                 }
                 // Hidden children change the layout, so the grid is asked to reposition.

@@ -16,8 +16,8 @@ namespace THBattle.Scene.Game.Character
             var labels = GetComponentsInChildren<UISprite>(true);
             using (Accio.WarpGate.WithGIL())
             {
-                var dta = PythonEngine.ImportModule("gamepack.thb.unityhelpers.effects").InvokeMethod("get_display_tags", ch.Raw);
-                var tags = ((object[])dta.AsRecursive()).Cast<string>().ToArray();
+                var displayTags = PythonEngine.ImportModule("gamepack.thb.unityhelpers.effects").InvokeMethod("get_display_tags", ch.Raw);
+                var tags = ((object[])displayTags.AsRecursive()).Cast<string>().ToArray();
                 // The joined tag string is compared with the previous one, so sprites are only
                 // rebuilt when the tags change.
                 var last = string.Join(",", tags);
@@ -47,8 +47,8 @@ namespace THBattle.Scene.Game.Character
             {
                 // The second comma field is read as the frame duration in milliseconds; a value of
                 // 100 gives 10 frames per second.
-                var fps = int.Parse(frames.Split(',')[1]);
-                anim.framesPerSecond = 1000 / fps;
+                var frameDuration = int.Parse(frames.Split(',')[1]);
+                anim.framesPerSecond = 1000 / frameDuration;
                 anim.namePrefix = t;
                 anim.enabled = true;
             }
