@@ -20,7 +20,6 @@ namespace THBattle.Core {
     /// }]
     /// </remarks>
     public class AccountInfo {
-        private static Func<PyObject, string> dd;
         public int UserId { get; private set; }
         public string Username { get; private set; }
         public string Avatar { get; private set; }
@@ -36,21 +35,20 @@ namespace THBattle.Core {
         /// </summary>
         public static AccountInfo Parse(PyObject data) {
             var r = new AccountInfo();
-            var d = data;
-            if (d[0].As<string>() != "forum") {
+            if (data[0].As<string>() != "forum") {
                 throw new FormatException();
             }
-            r.UserId = d[1].As<int>();
-            r.Username = d[2].As<string>();
-            var dd = d[3];
-            r.Title = dd["title"].As<string>();
-            r.Credits = dd["credits"].As<int>();
-            r.Games = dd["games"].As<int>();
-            r.Avatar = dd["avatar"].As<string>();
-            r.Drops = dd["drops"].As<int>();
+            r.UserId = data[1].As<int>();
+            r.Username = data[2].As<string>();
+            var details = data[3];
+            r.Title = details["title"].As<string>();
+            r.Credits = details["credits"].As<int>();
+            r.Games = details["games"].As<int>();
+            r.Avatar = details["avatar"].As<string>();
+            r.Drops = details["drops"].As<int>();
             // The badges value must be iterable, and each badge is converted to a string. An empty
             // list gives an empty array.
-            r.Badges = ((IEnumerable<PyObject>)dd["badges"]).Select(i => i.As<string>()).ToArray();
+            r.Badges = ((IEnumerable<PyObject>)details["badges"]).Select(i => i.As<string>()).ToArray();
 
             return r;
         }

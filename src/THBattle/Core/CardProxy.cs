@@ -97,7 +97,7 @@ namespace THBattle.Core {
         /// Two proxies are equal only when they wrap the very same Python object.
         /// </summary>
         public bool Equals(CardProxy other) {
-            return (this._card as PyObject).Handle == other.Raw.Handle;
+            return this._card.Handle == other.Raw.Handle;
         }
     }
 }
