@@ -48,7 +48,7 @@ namespace THBattle.Core {
             r.Drops = details["drops"].As<int>();
             // The badges value must be iterable, and each badge is converted to a string. An empty
             // list gives an empty array.
-            r.Badges = ((IEnumerable<PyObject>)details["badges"]).Select(i => i.As<string>()).ToArray();
+            r.Badges = details["badges"].Select(i => i.As<string>()).ToArray();
 
             return r;
         }
