@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Python.Runtime;
-using THBattle.Core;
 
 namespace THBattle.Scene.Common
 {

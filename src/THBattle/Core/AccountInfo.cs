@@ -3,7 +3,6 @@ namespace THBattle.Core {
     using Python.Runtime;
     using UnityEngine;
     using System;
-    using System.Collections.Generic;
     using System.Linq;
 
     /// <summary>
